@@ -1,0 +1,121 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
+using System.Xml.Serialization;
+
+namespace Puzzwords
+{
+    /// <summary>
+    /// Level-clear screen showing bonus totals, the net result and a random tip. A or Start runs
+    /// back_Func.
+    /// </summary>
+    public class LevelUpMenu : Menu
+    {
+        public LevelUpMenu(PlayerIndex plyr)
+            : base(plyr)
+        {
+            font = Game1.ArialFont;
+            bigFont = Game1.BigArialFont;
+
+            // Next(4) returns 0 to 3, which covers every index of the four tips.
+            tipIdx = Game1.Random.Next(4);
+        }
+
+        int tipIdx;
+        public int txt1;
+        public int txt2;
+        public int txt3;
+        public int txt4;
+
+        static string[] tips = new string[]
+        {
+            "Tip: Each successive step in a combo\n earns an additional 25% bonus",
+            "Tip: Form a 5 letter word to\n earn a Red Bomb",
+            "Tip: In Arcade Mode, bombs and gold\n blocks give bonus pieces",
+            "Tip: Piece bonuses are given to\n longer/higher scoring words"
+        };
+
+        public override void Update()
+        {
+            // With no players there is no input to read, so the screen and its flashing both stay
+            // still.
+            if (Players.Instance.Count == 0)
+            {
+                return;
+            }
+
+            Input input = Players.Instance.GetPlayer(player).input;
+            input.Update();
+
+            if (input.buttons[Input.A] || input.buttons[Input.START])
+            {
+                back_Func();
+            }
+
+            // flashFrame counts from 0 to 30 and wraps, giving a cycle of about 31 frames for the
+            // Continue pulse.
+            flashFrame++;
+
+            if (flashFrame > 30)
+            {
+                flashFrame = 0;
+            }
+        }
+
+
+        public override void Render(Vector2 offs)
+        {
+            SpriteBatch.DrawString(bigFont, "LEVEL", new Vector2(95, 60) + offs, Color.White, 0, Vector2.Zero, new Vector2(1, 1), SpriteEffects.None, 0.1f);
+            SpriteBatch.DrawString(bigFont, "CLEARED!", new Vector2(45, 100) + offs, Color.White, 0, Vector2.Zero, new Vector2(1, 1), SpriteEffects.None, 0.1f);
+
+            MovieClip.MyDrawString(font, "Time Bonus:", new Vector2(70, 200) + offs, FontAlignment.Left, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
+            MovieClip.MyDrawString(font, txt1.ToString(), new Vector2(260, 200) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
+
+            MovieClip.MyDrawString(font, "Score Bonuses:", new Vector2(59, 225) + offs, FontAlignment.Left, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
+            MovieClip.MyDrawString(font, txt2.ToString(), new Vector2(260, 225) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
+
+            MovieClip.MyDrawString(font, "Gold/Bombs:", new Vector2(69, 275) + offs, FontAlignment.Left, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
+            MovieClip.MyDrawString(font, txt3.ToString(), new Vector2(260, 275) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
+
+            MovieClip.MyDrawString(font, "Pieces Used:", new Vector2(67, 300) + offs, FontAlignment.Left, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
+            MovieClip.MyDrawString(font, txt4.ToString(), new Vector2(260, 300) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
+
+            MovieClip.MyDrawString(font, "Net Performance:", new Vector2(52, 325) + offs, FontAlignment.Left, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
+            Color cl = Color.White;
+            // Net is the three bonuses minus pieces used. For example, 300 + 150 + 50 - 400 = 100
+            // draws green, a negative total draws red, and zero stays white.
+            if (txt1 + txt2 + txt3 - txt4 > 0)
+            {
+                cl = new Color(0,255,0);
+            }
+            if (txt1 + txt2 + txt3 - txt4 < 0)
+            {
+                cl = Color.Red;
+            }
+
+            MovieClip.MyDrawString(font, (txt1 + txt2 + txt3 - txt4).ToString(), new Vector2(260, 325) + offs, FontAlignment.CenterWidth, cl, new Vector2(0.9f, 1f), Vector2.One * 2);
+
+            MovieClip.MyDrawString(font, tips[tipIdx], new Vector2(170, 425) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.8f, 0.9f), Vector2.One * 2);
+
+            Color c1 = new Color(0.5f, 0.5f, 0.75f, 1.0f);
+            Color c;
+            // Fades toward white over frames 0 to 14 and back over frames 15 to 30. At frame 30
+            // the lerp amount is 15/15 = 1, which gives c1 exactly.
+            if (flashFrame < 15)
+            {
+                c = Color.Lerp(c1, Color.White, flashFrame / 15.0f);
+            }
+            else
+            {
+                c = Color.Lerp(Color.White, c1, (flashFrame - 15) / 15.0f);
+            }
+
+            MovieClip.MyDrawString(font, "- C o n t i n u e -", new Vector2(100, 375) + offs, FontAlignment.Left, c, new Vector2(0.9f, 1f), Vector2.One * 2);
+
+        }
+    }
+}
