@@ -397,7 +397,7 @@ namespace Puzzwords
             }
             // Score updates are sent only during Play. The alive flag and dropped letters above
             // are still sent in every state, so a game over reaches the other players.
-            if (myRace.GameState != Puzzle.GameStates.Play || myRace.GameState == Puzzle.GameStates.GetReady)
+            if (myRace.GameState != Puzzle.GameStates.Normal || myRace.GameState == Puzzle.GameStates.GetReady)
                 return;
 
             if (allGamerScores[localScoreIdx].Score != myRace.RaceScore)

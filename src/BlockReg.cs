@@ -96,22 +96,18 @@ namespace Puzzwords
                 tintOffset = Vector4.Lerp(maxOffset, maxOffsetColor, lerpMult);
             }
             sb.End();
-            sb.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
             effect.Parameters["Multiplier"].SetValue(tintMult * parent.colorTransform.multiplier);
             effect.Parameters["Offset"].SetValue(tintOffset + parent.colorTransform.offset);
-            effect.Begin();
+            sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, effect);
 
-            effect.CurrentTechnique.Passes[0].Begin();
 
             Vector2 origin = new Vector2(Bitmap.Width, Bitmap.Height) / 2f;
             // Bitmap above has already loaded the field, so it is not null here.
             sb.Draw(Bitmap, position + origin,
                         new Rectangle(0, 0, bitmap.Width, bitmap.Height), Color.White, 0f, origin, scale, SpriteEffects.None, 0.1f);
-            effect.CurrentTechnique.Passes[0].End();
 
-            effect.End();
             Game1.Instance.SpriteBatch.End();
-            Game1.Instance.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            Game1.Instance.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
             // num and num2 are always zero; the text sits at fixed points inside the tile.
             Vector2 origina = new Vector2((float)(num + vx), (float)(num2 + vy)) + LetterOrigin;
@@ -245,18 +241,14 @@ namespace Puzzwords
             }
 
             sb.End();
-            sb.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
             effect.Parameters["Multiplier"].SetValue(tintMult * parent.colorTransform.multiplier);
             effect.Parameters["Offset"].SetValue(tintOffset + parent.colorTransform.offset);
-            effect.Begin();
-            effect.CurrentTechnique.Passes[0].Begin();
+            sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, effect);
             Vector2 origin = new Vector2(bitmap.Width, bitmap.Height) / 2f;
             sb.Draw(bitmap, position + origin,
                         new Rectangle(0, 0, bitmap.Width, bitmap.Height), Color.White, 0f, origin, scale, SpriteEffects.None, 0.1f);
-            effect.CurrentTechnique.Passes[0].End();
-            effect.End();
             Game1.Instance.SpriteBatch.End();
-            Game1.Instance.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            Game1.Instance.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
             // Text is drawn only at full size, so it vanishes when the shrink starts instead of
             // floating over a smaller tile.

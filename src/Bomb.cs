@@ -69,23 +69,19 @@ namespace Puzzwords
             // The batch is restarted so the tint effect applies only to this sprite; it is
             // restarted again at the end so callers keep a running batch.
             sb.End();
-            sb.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
             var effect = Game1.Instance.tintEffect;
             // The animation tint is combined with the tile's own colour transform.
             effect.Parameters["Multiplier"].SetValue(m * parent.colorTransform.multiplier);
             effect.Parameters["Offset"].SetValue(o + parent.colorTransform.offset);
-            effect.Begin();
+            sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, effect);
 
-            effect.CurrentTechnique.Passes[0].Begin();
 
             Vector2 origin = new Vector2(bitmap.Width, bitmap.Height) / 2f;
             sb.Draw(bitmap, position + origin,
                         new Rectangle(0, 0, bitmap.Width, bitmap.Height), Color.White, 0f, origin, scale, SpriteEffects.None, 0.1f);
-            effect.CurrentTechnique.Passes[0].End();
 
-            effect.End();
             Game1.Instance.SpriteBatch.End();
-            Game1.Instance.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            Game1.Instance.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
         }
     }
 }

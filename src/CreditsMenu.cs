@@ -32,8 +32,8 @@ namespace Puzzwords
                 Game1.Instance.menus.Clear();
                 Menu optionsMenu = new OptionsMenu();
                 Game1.Instance.menus.addChild(optionsMenu);
-                // Index 4 returns the selection to the options entry that opened the credits.
-                optionsMenu.selectedIndex = 4;
+                // Index 5 returns the selection to the options entry that opened the credits.
+                optionsMenu.selectedIndex = 5;
             };
         }
 

@@ -58,19 +58,15 @@ namespace Puzzwords
             // The tint effect needs a batch of its own; afterwards a plain batch is begun again,
             // so callers can keep drawing.
             SpriteBatch.End();
-            SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
             effect.Parameters["Multiplier"].SetValue(mult * colorTransform.multiplier);
             effect.Parameters["Offset"].SetValue(offs + colorTransform.offset);
-            effect.Begin();
-            effect.CurrentTechnique.Passes[0].Begin();
+            SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, effect);
 			// The bitmap turns around its centre.
 			Vector2 origin = new Vector2((float)Bitmap.Width, (float)Bitmap.Height) / 2;
 			SpriteBatch.Draw(Bitmap, Position+new Vector2(14,14)+offset, new Rectangle(0,0,Bitmap.Width, Bitmap.Height), Color.White, rotation, origin, scale, SpriteEffects.None, 0.1f);
 
-            effect.CurrentTechnique.Passes[0].End();
-            effect.End();
             SpriteBatch.End();
-            SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 			base.Render(offset);
         }
     }

@@ -216,7 +216,7 @@ namespace Puzzwords
 			PlayerStats = new PlayerStats();
 			// Full-screen target that DrawFades renders a fading clip into before drawing it back
 			// with an offset and tint.
-			rtarg = new RenderTarget2D(GraphicsDevice, 1280, 720, 0, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
+			rtarg = new RenderTarget2D(GraphicsDevice, 1280, 720, false, SurfaceFormat.Color, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);
         }
 
 
@@ -327,6 +327,7 @@ namespace Puzzwords
         {
 			Background.Instance.Update();
 			Players.Update( gameTime.ElapsedGameTime );
+			Sound.Update();
 
 			// The message box is shown only when the Guide is hidden; errorPopup is cleared in the
 			// callback, so the same message is not queued again while it is open.
@@ -336,7 +337,7 @@ namespace Puzzwords
 			Highscores.HighscoreComponent.Global.UpdateStatusFade( gameTime.ElapsedGameTime );
 			// Networking is only updated while a session exists and has not started play; once
 			// play begins, this loop stops driving it.
-			if (Networking.Instance.state != State.None && Networking.Instance.state != State.Playing && Networking.Instance.networkSession != null && Networking.Instance.networkSession.SessionState != NetworkSessionState.Playing)
+			if (Networking.Instance.state != State.Unconnected && Networking.Instance.state != State.Playing && Networking.Instance.networkSession != null && Networking.Instance.networkSession.SessionState != NetworkSessionState.Playing)
 				Networking.Instance.Update(gameTime.ElapsedGameTime);
 
 
@@ -416,15 +417,15 @@ namespace Puzzwords
 					// The caller's batch is ended so the clip can be drawn into rtarg by itself;
 					// the batch is begun again on the back buffer before the next clip.
 					spriteBatch.End();
-					Instance.GraphicsDevice.SetRenderTarget(0, rtarg);
-					Instance.GraphicsDevice.Clear(Color.TransparentBlack);
+					Instance.GraphicsDevice.SetRenderTarget(rtarg);
+					Instance.GraphicsDevice.Clear(Color.Transparent);
 
 					spriteBatch.Begin();
 					route.Render(Vector2.Zero);
 					route.Render(Vector2.Zero);
 					route.Render(Vector2.Zero);
 					spriteBatch.End();
-					Instance.GraphicsDevice.SetRenderTarget(0, null);
+					Instance.GraphicsDevice.SetRenderTarget(null);
 					spriteBatch.Begin();
 					offs = Vector2.Zero;
 					// Alpha and ease reach their limit at 1 s, so for the last 0.25 s of a fade
@@ -438,10 +439,10 @@ namespace Puzzwords
 					// slides from rest down off the bottom, fading towards half opacity.
 					if (route.fadeIn) {
 						offs = new Vector2(0, -720) + new Vector2(0, 720) * ease;
-						spriteBatch.Draw(rtarg.GetTexture(), offs, Color.Lerp(new Color(1, 1, 1, 0.5f), Color.White, alpha));
+						spriteBatch.Draw(rtarg, offs, Color.Lerp(new Color(1, 1, 1, 0.5f), Color.White, alpha));
 					}
 					else
-						spriteBatch.Draw(rtarg.GetTexture(), offs, Color.Lerp(Color.White, new Color(1, 1, 1, 0.5f), alpha));
+						spriteBatch.Draw(rtarg, offs, Color.Lerp(Color.White, new Color(1, 1, 1, 0.5f), alpha));
 
 				}
 				else {

@@ -136,14 +136,14 @@ namespace Puzzwords
 				{
 					string[] parsed = line.data_.Split(':');
 
-					MovieClip.MyDrawString(font, (i + 1 + scorePos) + ".", new Vector2(455, i * 30 + 250), FontAlignment.Right);
+					MovieClip.MyDrawString(font, (i + 1 + scorePos) + ".", new Vector2(455, i * 30 + 250), FontAlignment.Right, Color.White);
 					MovieClip.MyDrawString(font, parsed[0], new Vector2(475, i * 30 + 250), FontAlignment.Left, Color.White, Vector2.One, Vector2.One * 2, new Vector2(200, 0));
-					MovieClip.MyDrawString(font, parsed[1], new Vector2(765, i * 30 + 250), FontAlignment.Right);
+					MovieClip.MyDrawString(font, parsed[1], new Vector2(765, i * 30 + 250), FontAlignment.Right, Color.White);
 					// When a score has no message, the stored text is just two quote characters,
 					// and nothing is drawn.
 					if (parsed[2] != "\"\"")
 					{
-						MovieClip.MyDrawString(font, parsed[2], new Vector2(840, i * 30 + 250), FontAlignment.CenterWidth);
+						MovieClip.MyDrawString(font, parsed[2], new Vector2(840, i * 30 + 250), FontAlignment.CenterWidth, Color.White);
 					}
 				}
 			}

@@ -13,7 +13,7 @@ namespace Puzzwords
 			
 			logoBMP = Game1.Instance.Content.Load<Texture2D>("graphics/zalnorelLogo");
 			titleBMP = Game1.Instance.Content.Load<Texture2D>("graphics/titleScreen");
-			WhitePixel = new Texture2D(Game1.Instance.GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+			WhitePixel = new Texture2D(Game1.Instance.GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
 			WhitePixel.SetData<Color>(new Color[] { Color.White });
 			Sound.PlayMusic(true);
 
@@ -61,7 +61,7 @@ namespace Puzzwords
 				SpriteBatch.Draw( Menu.TitleScreen, titleOffset, Color.White );
 			} else if(currentFrame < 30) {
 				Color color = Color.Black;
-				Color color2 = Color.TransparentBlack;
+				Color color2 = Color.Transparent;
 				Color blackCover = Color.Lerp(color, color2, (float)currentFrame / 30);
 				SpriteBatch.Draw( logoBMP, new Vector2( 323, 267 ), Color.White );
 				SpriteBatch.Draw( WhitePixel, new Rectangle( 0, 0, 1280, 720 ), blackCover );

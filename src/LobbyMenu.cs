@@ -38,7 +38,7 @@ namespace Puzzwords
                 // The packet type goes first and the rule fields follow in a fixed order; readers
                 // must take them in this same order. The time limit is sent as whole minutes, so
                 // seconds are dropped.
-                pw.Write((int)Networking.PacketType.UpdateOptions);
+                pw.Write((int)PacketTypes.RaceRules);
                 pw.Write(VersusRace.matchRules.winTarget);
                 pw.Write((int)VersusRace.matchRules.WinCondition);
                 pw.Write((int)VersusRace.matchRules.timeLimit.TotalMinutes);
@@ -63,9 +63,9 @@ namespace Puzzwords
 			text1 = "LOBBY MENU";
 			this.Position = new Vector2(640, 270);
 			// Both items share a position; Update shows only one of them at a time.
-			m_ready = new MenuItem(new Vector2(640, 555), "- Ready -", () => { NetworkSession.LocalGamers[0].IsReady = !NetworkSession.LocalGamers[0].IsReady; }, this);
+			m_ready = new MenuItem(new Vector2(640, 555), "- Ready -", () => { NetworkSession.LocalGamers[0].IsReady = !NetworkSession.LocalGamers[0].IsReady; }, this, FontAlignment.CenterWidth);
 			Add(m_ready);
-			m_start = new MenuItem(new Vector2(640, 555), "- Start Game -", () => { NetworkSession.StartGame(); }, this);
+			m_start = new MenuItem(new Vector2(640, 555), "- Start Game -", () => { NetworkSession.StartGame(); }, this, FontAlignment.CenterWidth);
 			Add(m_start);
 			m_start.visible = false;
 			back_Func = () =>

@@ -36,7 +36,7 @@ namespace Puzzwords
             {
                 if (titleScreen == null)
                 {
-                    titleScreen = Game1.Instance.Content.Load<Texture2D>("graphics/titlescreen");
+                    titleScreen = Game1.Instance.Content.Load<Texture2D>("graphics/titleScreen");
                 }
                 return titleScreen;
             }

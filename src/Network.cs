@@ -42,6 +42,23 @@ namespace Puzzwords
         Version
     }
     /// <summary>
+    /// Slots of a race session's properties.
+    /// </summary>
+    public enum PROPERTIES : int {
+        GAME_VERSION,
+        GAME_TYPE,
+        WIN_CONDITION
+    }
+    public enum GAMETYPE : int {
+        RACE = 1
+    }
+    /// <summary>
+    /// Marks highscore trading sessions; not 1, which race sessions hold in slots 0 and 1.
+    /// </summary>
+    public enum SessionType : int {
+        HighscoreTrading = 2
+    }
+    /// <summary>
     /// Tracks connection progress from Unconnected through to Playing.
     /// </summary>
     public enum State : int {

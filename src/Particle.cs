@@ -33,18 +33,14 @@ namespace Puzzwords
 			// The particle is drawn in its own batch with the tint effect, then a plain batch is
 			// begun again for later drawing.
 			SpriteBatch.End();
-			SpriteBatch.Begin( SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None );
 			effect.Parameters["Multiplier"].SetValue(colorTransform.multiplier);
 			effect.Parameters["Offset"].SetValue(colorTransform.offset);
-			effect.Begin();
-            effect.CurrentTechnique.Passes[0].Begin();
+			SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, effect);
 
 			SpriteBatch.Draw(Texture, Position+offset, new Rectangle(0, 0, Texture.Width, Texture.Height), color, 0, new Vector2(Texture.Width, Texture.Height)/2, scale, SpriteEffects.None, 0.1f);
 
-			effect.CurrentTechnique.Passes[0].End();
-			effect.End();
 			SpriteBatch.End();
-			SpriteBatch.Begin( SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None );
+			SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 		}
 		public override void Update()
 		{

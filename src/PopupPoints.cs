@@ -17,7 +17,7 @@ namespace Puzzwords
             {
                 if (font == null)
                 {
-                    font = Game1.Instance.Content.Load<SpriteFont>("fonts/pericles");
+                    font = Game1.Instance.Content.Load<SpriteFont>("fonts/Pericles");
                 }
                 return font;
             }

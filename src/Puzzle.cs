@@ -1667,7 +1667,7 @@ namespace Puzzwords
             System.Console.WriteLine("updating stats!");
 
             Game1.PlayerStats.ThisMonth.CheckForMonthExpiry();
-            Game1.PlayerStats.ThisMonth.CheckForWeekExpiry();
+            Game1.PlayerStats.ThisWeek.CheckForWeekExpiry();
 
             HighscoreComponent.Global.userWantsToLoad_ = true;
             HighscoreComponent.Global.previousHosts_.Clear();

@@ -248,9 +248,9 @@ namespace Puzzwords
                         Game1.Instance.scene.Clear(); 
                         Menu mm = new OptionsMenu(); 
                         Game1.Instance.menus.addChild(mm);
-                        // Index 5 matches this item's position in the Add order; reordering the
+                        // Index 6 matches this item's position in the Add order; reordering the
                         // items needs these indexes changed too.
-                        mm.selectedIndex = 5;
+                        mm.selectedIndex = 6;
 
                        
                     },
@@ -259,7 +259,7 @@ namespace Puzzwords
                         Game1.Instance.scene.Clear();
                         Menu mm = new OptionsMenu();
                         Game1.Instance.menus.addChild(mm);
-                        mm.selectedIndex = 5;
+                        mm.selectedIndex = 6;
                     }));
 
             }, this, FontAlignment.CenterWidth);
@@ -277,7 +277,7 @@ namespace Puzzwords
                         Game1.Instance.scene.Clear(); 
                         Menu mm = new OptionsMenu(); 
                         Game1.Instance.menus.addChild(mm);
-                        mm.selectedIndex = 6;
+                        mm.selectedIndex = 7;
 
                     },
                     () => {
@@ -285,7 +285,7 @@ namespace Puzzwords
                         Game1.Instance.scene.Clear();
                         Menu mm = new OptionsMenu();
                         Game1.Instance.menus.addChild(mm);
-                        mm.selectedIndex = 6;
+                        mm.selectedIndex = 7;
                     }));
 
             }, this, FontAlignment.CenterWidth);

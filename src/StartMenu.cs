@@ -188,6 +188,7 @@ namespace Puzzwords
                             }
                             else
                             {
+                                Players.Instance[0].gamer = Gamer.SignedInGamers[player];
                                 state = MenuState.SelectStorage_1;
                             }
                         }

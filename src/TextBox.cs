@@ -49,7 +49,7 @@ namespace Puzzwords
             this.Position = position;
             loop = false;
             // A 200 by 35 target clips the sliding text to the banner's area.
-            rtarg = new RenderTarget2D(Game1.Instance.GraphicsDevice, 200, 35, 0, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
+            rtarg = new RenderTarget2D(Game1.Instance.GraphicsDevice, 200, 35, false, SurfaceFormat.Color, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);
         }
 
         public void Init(int score, int combo)
@@ -151,16 +151,16 @@ namespace Puzzwords
 
             // When the text slides, it is drawn into the target so anything outside the box is
             // clipped.
-            Game1.Instance.GraphicsDevice.SetRenderTarget(0, rtarg);
-            Game1.Instance.GraphicsDevice.Clear(Color.TransparentBlack);
+            Game1.Instance.GraphicsDevice.SetRenderTarget(rtarg);
+            Game1.Instance.GraphicsDevice.Clear(Color.Transparent);
             SpriteBatch.Begin();
             RenderTextBox(Vector2.Zero);
             SpriteBatch.End();
 
-            Game1.Instance.GraphicsDevice.SetRenderTarget(0, null);
+            Game1.Instance.GraphicsDevice.SetRenderTarget(null);
             // The batch is begun again so the caller's later draws keep working.
             SpriteBatch.Begin();
-            SpriteBatch.Draw(rtarg.GetTexture(), Position, Color.White);
+            SpriteBatch.Draw(rtarg, Position, Color.White);
         }
     }
 }

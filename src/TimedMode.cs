@@ -12,6 +12,7 @@ namespace Puzzwords
         /// </summary>
         private int STARTTIME = 300;
         private TimeSpan Seconds;
+        private ColorTransform darkenColorTransform;
 
         public TimedMode(Vector2 pos, PlayerIndex player)
             : base(pos, player)

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Tweener;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
@@ -55,7 +54,7 @@ namespace Puzzwords
             else
                 isAllowed = false;
 
-            WhitePixel = new Texture2D(Game1.Instance.GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            WhitePixel = new Texture2D(Game1.Instance.GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
             WhitePixel.SetData<Color>(new Color[] { Color.White });
             thankyou = Game1.Instance.Content.Load<Texture2D>("graphics/bg_thankyou");
 
@@ -125,7 +124,7 @@ namespace Puzzwords
                 SpriteBatch.Draw(this.thankyou, Vector2.Zero, Color.White);
             }
             if (!isAllowed)
-                MyDrawString(MovieClip.font, "Your profile is not XBOX LIVE enabled.", new Vector2(650f, 505f), FontAlignment.Center, Color.White, new Vector2(0.8f, 0.8f), Vector2.One * 2f);
+                MyDrawString(font, "Your profile is not XBOX LIVE enabled.", new Vector2(650f, 505f), FontAlignment.Center, Color.White, new Vector2(0.8f, 0.8f), Vector2.One * 2f);
         }
 
         public override void Update()

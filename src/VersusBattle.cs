@@ -212,7 +212,7 @@ namespace Puzzwords
             {
                 // Random.Next(n) gives a value from 0 to n-1, so with availXList.Count - 1 the
                 // last free column is never picked. With one free column the bound is 0.
-                int index = Puzzwords.Random.Next(availXList.Count - 1);
+                int index = Game1.Random.Next(availXList.Count - 1);
                 int num = availXList[index];
 
                 dropCount[num] += 1;
@@ -263,7 +263,7 @@ namespace Puzzwords
             }
             for(int i = 0; i < count; i++)
             {
-                int index = Puzzwords.Random.Next(availXList.Count-1);
+                int index = Game1.Random.Next(availXList.Count-1);
                 int num = availXList[index];
 
                 dropCount[num] += 1;

@@ -14,7 +14,7 @@ namespace Puzzwords {
         /// Loaded once on first access and shared by every banner through the static field.
         /// </summary>
         public SpriteFont Font { get { if (font == null)
-                { font = Game1.Instance.Content.Load<SpriteFont>("fonts/pericles"); } return font; } }
+                { font = Game1.Instance.Content.Load<SpriteFont>("fonts/Pericles"); } return font; } }
         private float offset_y, scale;
         private Color color;
 
@@ -91,7 +91,7 @@ namespace Puzzwords {
             Vector2 fontOffset = Font.MeasureString("Level Up") / 2f * scale;
             // The drop shadow is drawn first, 2 pixels down-right, sharing the banner's alpha so
             // both fade together.
-            Game1.Instance.SpriteBatch.DrawString(Font, "Level Up", new Vector2(x + 2, y + 2 + offset_y) + offset - fontOffset, new Color(0, 0, 0, color.A), 0f, Vector2.Zero, scale, SpriteEffects.None, 0.1f);
+            Game1.Instance.SpriteBatch.DrawString(Font, "Level Up", new Vector2(x + 2, y + 2 + offset_y) + offset - fontOffset, new Color(0, 0, 0, (int)color.A), 0f, Vector2.Zero, scale, SpriteEffects.None, 0.1f);
             Game1.Instance.SpriteBatch.DrawString(Font, "Level Up", new Vector2(x, y + offset_y) + offset - fontOffset, color, 0f, Vector2.Zero, scale, SpriteEffects.None, 0.1f);
         }
 
