@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
@@ -18,6 +19,11 @@ namespace Puzzwords.Tests
     {
         public static Game1 Game;
         public static string SaveFolder;
+        /// <summary>
+        /// The pad that claimed player one on the title screen.
+        /// </summary>
+        public static Pad Pad1;
+        public static bool SawIntro;
         static object platform;
         static MethodInfo pollEvents;
 
@@ -31,9 +37,68 @@ namespace Puzzwords.Tests
             StorageDevice.RootFolder = SaveFolder;
             Game = new Game1();
             Game.RunOneFrame();
-            platform = typeof(Game).GetProperty("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+            platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
             pollEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
+            Pad1 = new Pad();
+            Until(() => { SawIntro |= Game.scene.Count > 0 && Game.scene[0] is Intro; return TopMenu is StartMenu; }, 400, "the title screen");
             return Game;
+        }
+
+        /// <summary>
+        /// The menu on top: the last one in Game1.menus that is not being deleted.
+        /// </summary>
+        public static Menu TopMenu
+        {
+            get { return Game.menus.OfType<Menu>().LastOrDefault(m => !m.delete); }
+        }
+
+        /// <summary>
+        /// Brings the game to its main menu: through the title screen the first time, as a player
+        /// does, and afterwards the way the game itself returns there after a game.
+        /// </summary>
+        public static MainMenu ToMainMenu()
+        {
+            Start();
+            if (TopMenu is StartMenu)
+            {
+                WaitForInput();
+                Pad1.Press(Pad.Start);
+                Until(() => TopMenu is MainMenu, 200, "the main menu");
+            }
+            else
+            {
+                Game.scene.Clear();
+                Game.menus.Clear();
+                Game.menus.Add(new MainMenu(Players.Instance[0].input.playerIndex));
+                Game.GameState = GameState.Begin;
+            }
+            return (MainMenu)WaitForInput();
+        }
+
+        /// <summary>
+        /// Waits until the top menu has slid in far enough to take input.
+        /// </summary>
+        public static Menu WaitForInput()
+        {
+            Until(() => TopMenu != null && (!TopMenu.fadeIn || TopMenu.fadeTimer > TimeSpan.FromSeconds(0.8)), 100, "a menu to take input");
+            Frames(8);
+            return TopMenu;
+        }
+
+        /// <summary>
+        /// Moves the top menu's selection down to the item whose text holds the given text, and
+        /// presses A on it.
+        /// </summary>
+        public static void Select(string text)
+        {
+            Menu menu = WaitForInput();
+            for (int i = 0; !menu.SelectedItem.text.Contains(text); i++)
+            {
+                Assert.True(i < menu.Count, "no item \"" + text + "\" in " + menu.GetType().Name);
+                Pad1.Press(Pad.Down);
+            }
+            Pad1.Press(Pad.A);
+            Frames(25);
         }
 
         public static void Frames(int count)
