@@ -16,5 +16,19 @@ namespace Puzzwords.Tests
             Assert.Same(Gamer.SignedInGamers[PlayerIndex.One], Players.Instance[0].gamer);
             Assert.True(File.Exists(TestGame.SavedFile("stats.xml")));
         }
+
+        [Fact]
+        public void EveryBuiltAssetLoads()
+        {
+            Game1 game = TestGame.Start();
+            string root = Path.Combine(System.AppContext.BaseDirectory, game.Content.RootDirectory);
+            string[] files = Directory.GetFiles(root, "*.xnb", SearchOption.AllDirectories);
+            Assert.NotEmpty(files);
+            foreach (string file in files)
+            {
+                string name = Path.ChangeExtension(Path.GetRelativePath(root, file), null);
+                Assert.NotNull(game.Content.Load<object>(name));
+            }
+        }
     }
 }
