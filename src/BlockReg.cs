@@ -98,7 +98,7 @@ namespace Puzzwords
             sb.End();
             effect.Parameters["Multiplier"].SetValue(tintMult * parent.colorTransform.multiplier);
             effect.Parameters["Offset"].SetValue(tintOffset + parent.colorTransform.offset);
-            sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, effect);
+            sb.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, effect);
 
 
             Vector2 origin = new Vector2(Bitmap.Width, Bitmap.Height) / 2f;
@@ -107,7 +107,7 @@ namespace Puzzwords
                         new Rectangle(0, 0, bitmap.Width, bitmap.Height), Color.White, 0f, origin, scale, SpriteEffects.None, 0.1f);
 
             Game1.Instance.SpriteBatch.End();
-            Game1.Instance.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+            Game1.Instance.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             // num and num2 are always zero; the text sits at fixed points inside the tile.
             Vector2 origina = new Vector2((float)(num + vx), (float)(num2 + vy)) + LetterOrigin;
@@ -243,12 +243,12 @@ namespace Puzzwords
             sb.End();
             effect.Parameters["Multiplier"].SetValue(tintMult * parent.colorTransform.multiplier);
             effect.Parameters["Offset"].SetValue(tintOffset + parent.colorTransform.offset);
-            sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, effect);
+            sb.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, effect);
             Vector2 origin = new Vector2(bitmap.Width, bitmap.Height) / 2f;
             sb.Draw(bitmap, position + origin,
                         new Rectangle(0, 0, bitmap.Width, bitmap.Height), Color.White, 0f, origin, scale, SpriteEffects.None, 0.1f);
             Game1.Instance.SpriteBatch.End();
-            Game1.Instance.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+            Game1.Instance.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             // Text is drawn only at full size, so it vanishes when the shrink starts instead of
             // floating over a smaller tile.

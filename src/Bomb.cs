@@ -73,7 +73,7 @@ namespace Puzzwords
             // The animation tint is combined with the tile's own colour transform.
             effect.Parameters["Multiplier"].SetValue(m * parent.colorTransform.multiplier);
             effect.Parameters["Offset"].SetValue(o + parent.colorTransform.offset);
-            sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, effect);
+            sb.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, effect);
 
 
             Vector2 origin = new Vector2(bitmap.Width, bitmap.Height) / 2f;
@@ -81,7 +81,7 @@ namespace Puzzwords
                         new Rectangle(0, 0, bitmap.Width, bitmap.Height), Color.White, 0f, origin, scale, SpriteEffects.None, 0.1f);
 
             Game1.Instance.SpriteBatch.End();
-            Game1.Instance.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+            Game1.Instance.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
         }
     }
 }

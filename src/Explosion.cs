@@ -60,13 +60,13 @@ namespace Puzzwords
             SpriteBatch.End();
             effect.Parameters["Multiplier"].SetValue(mult * colorTransform.multiplier);
             effect.Parameters["Offset"].SetValue(offs + colorTransform.offset);
-            SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, effect);
+            SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, effect);
 			// The bitmap turns around its centre.
 			Vector2 origin = new Vector2((float)Bitmap.Width, (float)Bitmap.Height) / 2;
 			SpriteBatch.Draw(Bitmap, Position+new Vector2(14,14)+offset, new Rectangle(0,0,Bitmap.Width, Bitmap.Height), Color.White, rotation, origin, scale, SpriteEffects.None, 0.1f);
 
             SpriteBatch.End();
-            SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+            SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 			base.Render(offset);
         }
     }

@@ -119,7 +119,7 @@ namespace Puzzwords
 				return;
 			try {
 				device.Clear(Color.Black);
-				SpriteBatch.Begin();
+				SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 				spriteBatch.Draw(loading, sourceRect, sourceRect, Color.White);
 				spriteBatch.End();
 				device.Present();
@@ -420,13 +420,13 @@ namespace Puzzwords
 					Instance.GraphicsDevice.SetRenderTarget(rtarg);
 					Instance.GraphicsDevice.Clear(Color.Transparent);
 
-					spriteBatch.Begin();
+					spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 					route.Render(Vector2.Zero);
 					route.Render(Vector2.Zero);
 					route.Render(Vector2.Zero);
 					spriteBatch.End();
 					Instance.GraphicsDevice.SetRenderTarget(null);
-					spriteBatch.Begin();
+					spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 					offs = Vector2.Zero;
 					// Alpha and ease reach their limit at 1 s, so for the last 0.25 s of a fade
 					// the clip stays still. Ease is squared: at 0.5 s the clip has moved 0.25 ×
@@ -458,7 +458,7 @@ namespace Puzzwords
         protected override void Draw(GameTime gameTime)
         {
             GraphicsDevice.Clear(Color.CornflowerBlue);
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             Background.Instance.Render();
 			// Scene is drawn before menus, so menus appear on top.
 			DrawFades(scene); DrawFades(menus);

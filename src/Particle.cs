@@ -35,12 +35,12 @@ namespace Puzzwords
 			SpriteBatch.End();
 			effect.Parameters["Multiplier"].SetValue(colorTransform.multiplier);
 			effect.Parameters["Offset"].SetValue(colorTransform.offset);
-			SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, effect);
+			SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, null, effect);
 
 			SpriteBatch.Draw(Texture, Position+offset, new Rectangle(0, 0, Texture.Width, Texture.Height), color, 0, new Vector2(Texture.Width, Texture.Height)/2, scale, SpriteEffects.None, 0.1f);
 
 			SpriteBatch.End();
-			SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+			SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 		}
 		public override void Update()
 		{

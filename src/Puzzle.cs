@@ -199,7 +199,7 @@ namespace Puzzwords
             try
             {
                 device.Clear(Color.Black);
-                SpriteBatch.Begin();
+                SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 SpriteBatch.DrawString(Game1.ArialFont, "Saving", Vector2.Zero, Color.White);
                 SpriteBatch.End();
                 device.Present();

@@ -153,13 +153,13 @@ namespace Puzzwords
             // clipped.
             Game1.Instance.GraphicsDevice.SetRenderTarget(rtarg);
             Game1.Instance.GraphicsDevice.Clear(Color.Transparent);
-            SpriteBatch.Begin();
+            SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             RenderTextBox(Vector2.Zero);
             SpriteBatch.End();
 
             Game1.Instance.GraphicsDevice.SetRenderTarget(null);
             // The batch is begun again so the caller's later draws keep working.
-            SpriteBatch.Begin();
+            SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             SpriteBatch.Draw(rtarg, Position, Color.White);
         }
     }

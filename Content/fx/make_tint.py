@@ -3,9 +3,7 @@
 # OpenGL profile) wrapped for Microsoft.Xna.Framework.Content.EffectReader. It stands in for the
 # .fx file that mgcb's effect compiler (mgfxc, Windows only) would have built.
 #
-# One technique, one pass, a pixel shader only: colour = texel * vertex colour * Multiplier + Offset,
-# on straight-alpha colours as in XNA 3.1: the texel, which mgcb premultiplied, is divided back by its
-# alpha, and the result is premultiplied again for MonoGame's BlendState.AlphaBlend.
+# One technique, one pass, a pixel shader only: colour = texel * vertex colour * Multiplier + Offset.
 # The pass has no vertex shader, so SpriteBatch keeps the vertex shader and the MatrixTransform of
 # its own SpriteEffect, which it applies before the custom effect's pass.
 # Parameters: Multiplier (float4, default 1,1,1,1), Offset (float4, default 0,0,0,0), Texture.
@@ -28,10 +26,7 @@ varying vec4 vTexCoord0;
 
 void main()
 {
-	vec4 t = texture2D(ps_s0, vTexCoord0.xy);
-	t.rgb /= max(t.a, 0.0001);
-	vec4 c = clamp(t * vFrontColor * ps_c0 + ps_c1, 0.0, 1.0);
-	gl_FragColor = vec4(c.rgb * c.a, c.a);
+	gl_FragColor = texture2D(ps_s0, vTexCoord0.xy) * vFrontColor * ps_c0 + ps_c1;
 }
 """
 
