@@ -480,6 +480,7 @@ namespace Puzzwords
 
         public override void Update()
         {
+            if (!gamePaused && menus.Count == 0) Seconds += 1 / 30f;
             base.Update();
         }
     }

@@ -191,8 +191,8 @@ namespace Puzzwords
             }
         }
         /// <summary>
-        /// On success, shows the lobby and hooks the session events. On any failure, including a
-        /// caught exception, calls onFail.
+        /// On success, shows the lobby and hooks the session events. A caught exception shows the
+        /// network menu with its error message; any other failure calls onFail.
         /// </summary>
         public void JoinSession(AvailableNetworkSession session, EXEC_FUNC onFail)
         {
@@ -206,6 +206,7 @@ namespace Puzzwords
                 Game1.Instance.scene.ClearAll();
                 Game1.Instance.menus.addChild(new NetworkMenu());
                 (Game1.Instance.menus[1] as NetworkMenu).errorMessage = NetworkMenu.GetErrorMessage(e);
+                return;
             }
             if (networkSession != null)
             {

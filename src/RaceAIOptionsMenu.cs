@@ -236,7 +236,7 @@ namespace Puzzwords
                 Game1.Instance.menus.Clear();
                 Game1.Instance.scene.Clear();
                 // Reset screens replace all menus and the scene; both confirm and cancel rebuild a
-                // fresh OptionsMenu and select the row that opened them (5 for stats here, 6 for
+                // fresh OptionsMenu and select the row that opened them (6 for stats here, 7 for
                 // highscores below).
                 Game1.Instance.menus.Add(new ConfirmResetMenu("Personal Stats",
                     () => { Game1.PlayerStats = new PlayerStats();

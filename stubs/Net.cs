@@ -11,6 +11,8 @@
 //   from each machine's Update(), in the order they happened; SessionState changes there too.
 //   Disposing a machine makes the others see its gamers leave; when it is the host's, the session
 //   closes and they then get SessionEnded (there is no host migration). EndGame clears IsReady.
+//   A GamerJoined handler added later is called at once for each gamer the machine has already
+//   reported (BigNetworkRaceManager hooks it when the game starts and builds its table from it).
 // - SendData queues a copy of the packet for every gamer of the session, the sender included, or
 //   only for the recipient. Packets are available to ReceiveData at once.
 //
@@ -490,7 +492,23 @@ namespace Microsoft.Xna.Framework.Net
             }
         }
 
-        public event EventHandler<GamerJoinedEventArgs> GamerJoined;
+        private EventHandler<GamerJoinedEventArgs> gamerJoined;
+
+        public event EventHandler<GamerJoinedEventArgs> GamerJoined
+        {
+            add
+            {
+                gamerJoined += value;
+                foreach (NetworkGamer gamer in allGamers.ToArray())
+                {
+                    if (!pending.Contains(new KeyValuePair<Happening, Member>(Happening.Joined, gamer.member)))
+                    {
+                        value(this, new GamerJoinedEventArgs(gamer));
+                    }
+                }
+            }
+            remove { gamerJoined -= value; }
+        }
         public event EventHandler<GamerLeftEventArgs> GamerLeft;
         public event EventHandler<GameStartedEventArgs> GameStarted;
         public event EventHandler<GameEndedEventArgs> GameEnded;
@@ -589,7 +607,7 @@ namespace Microsoft.Xna.Framework.Net
                 {
                     case Happening.Joined:
                         NetworkGamer joined = AddView(next.Value);
-                        if (GamerJoined != null) GamerJoined(this, new GamerJoinedEventArgs(joined));
+                        if (gamerJoined != null) gamerJoined(this, new GamerJoinedEventArgs(joined));
                         break;
                     case Happening.Left:
                         NetworkGamer left = ViewOf(next.Value);

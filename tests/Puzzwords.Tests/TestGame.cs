@@ -37,6 +37,9 @@ namespace Puzzwords.Tests
             StorageDevice.RootFolder = SaveFolder;
             Game = new Game1();
             Game.RunOneFrame();
+            // One update a frame, even when the machine is slow, so that a press held for some
+            // frames is seen by the game for that many updates.
+            Game.MaxElapsedTime = Game.TargetElapsedTime;
             platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
             pollEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
             Pad1 = new Pad();
