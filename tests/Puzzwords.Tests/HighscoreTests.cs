@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Highscores;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -30,9 +29,9 @@ namespace Puzzwords.Tests
                 Play.ToGameOver(puzzle);
                 Play.QuitToMainMenu(puzzle);
 
-                Play.Choose("X B O X   L I V E");
-                Play.Choose("H i g h   S c o r e s");
-                Play.Choose("M a r a t h o n");
+                TestGame.Select("X B O X   L I V E");
+                TestGame.Select("H i g h   S c o r e s");
+                TestGame.Select("M a r a t h o n");
                 HighscoreScreen screen = Assert.IsType<HighscoreScreen>(TestGame.TopMenu);
                 string mine = Gamer.SignedInGamers[PlayerIndex.One].Gamertag + ":" + puzzle.Score + ":";
                 TestGame.Until(() => Lines(screen).Any(line => line.StartsWith(mine)), 30, "the player's score in the table");
@@ -132,7 +131,7 @@ namespace Puzzwords.Tests
         /// </summary>
         static string[] Lines(HighscoreScreen screen)
         {
-            Text[] data = (Text[])typeof(HighscoreScreen).GetField("data_", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+            Text[] data = TestGame.Get<Text[]>(screen, "data_");
             return data == null ? new string[0] : data.Where(t => t != null).Select(t => t.Data).ToArray();
         }
 

@@ -22,7 +22,7 @@ namespace Puzzwords.Tests
             {
                 TestGame.ToMainMenu();
                 Game1.PlayerStats = new PlayerStats();
-                Play.Choose("M y   S t a t s");
+                TestGame.Select("M y   S t a t s");
                 Assert.IsType<MyStatsMenu>(TestGame.WaitForInput());
 
                 // The value column, one band for each row: arcade, timed, marathon, total words.
@@ -62,10 +62,10 @@ namespace Puzzwords.Tests
             string content = File.Exists(file) ? File.ReadAllText(file) : null;
             try
             {
-                Play.Choose("O p t i o n s");
-                Play.MoveTo("B i g   L e t t e r s");
-                Play.Tap(Pad.A, () => Game1.bigLetters != before.bigLetters, "Big Letters to change");
-                Play.Tap(Pad.B, () => TestGame.TopMenu is MainMenu, "the main menu");
+                TestGame.Select("O p t i o n s");
+                TestGame.MoveTo("B i g   L e t t e r s");
+                TestGame.Tap(Pad.A, () => Game1.bigLetters != before.bigLetters, "Big Letters to change");
+                TestGame.Tap(Pad.B, () => TestGame.TopMenu is MainMenu, "the main menu");
                 using (FileStream stream = File.OpenRead(file))
                 {
                     OptionSettings saved = (OptionSettings)new XmlSerializer(typeof(OptionSettings)).Deserialize(stream);
@@ -106,24 +106,24 @@ namespace Puzzwords.Tests
                 TestGame.Frames(2);
                 Assert.NotEqual(0, TableCount());
 
-                Play.Choose("O p t i o n s");
-                Play.Choose("R e s e t   S t a t s");
+                TestGame.Select("O p t i o n s");
+                TestGame.Select("R e s e t   S t a t s");
                 Assert.IsType<ConfirmResetMenu>(TestGame.TopMenu);
-                Play.Choose("No");
+                TestGame.Select("No");
                 Assert.Contains("R e s e t   S t a t s", TestGame.WaitForInput().SelectedItem.text);
                 Assert.Equal(4321, Game1.PlayerStats.AllTime.arcade.score);
-                Play.Choose("R e s e t   S t a t s");
-                Play.Choose("Yes");
+                TestGame.Select("R e s e t   S t a t s");
+                TestGame.Select("Yes");
                 Assert.Contains("R e s e t   S t a t s", TestGame.WaitForInput().SelectedItem.text);
                 Assert.Equal(0, Game1.PlayerStats.AllTime.arcade.score);
                 Assert.Equal(0, Play.SavedStats().AllTime.arcade.score);
 
-                Play.Choose("R e s e t   H i g h s c o r e s");
-                Play.Choose("No");
+                TestGame.Select("R e s e t   H i g h s c o r e s");
+                TestGame.Select("No");
                 Assert.Contains("R e s e t   H i g h s c o r e s", TestGame.WaitForInput().SelectedItem.text);
                 Assert.NotEqual(0, TableCount());
-                Play.Choose("R e s e t   H i g h s c o r e s");
-                Play.Choose("Yes");
+                TestGame.Select("R e s e t   H i g h s c o r e s");
+                TestGame.Select("Yes");
                 Assert.Contains("R e s e t   H i g h s c o r e s", TestGame.WaitForInput().SelectedItem.text);
                 Assert.Equal(0, TableCount());
                 Assert.Equal("", HighscoreTests.ReadTable("Puzzwords"));
@@ -140,10 +140,10 @@ namespace Puzzwords.Tests
         public void TheCreditsShowAndReturnToViewCredits()
         {
             TestGame.ToMainMenu();
-            Play.Choose("O p t i o n s");
-            Play.Choose("V i e w   C r e d i t s");
+            TestGame.Select("O p t i o n s");
+            TestGame.Select("V i e w   C r e d i t s");
             Assert.IsType<CreditsMenu>(TestGame.TopMenu);
-            Play.Tap(Pad.B, () => TestGame.TopMenu is OptionsMenu, "the options menu");
+            TestGame.Tap(Pad.B, () => TestGame.TopMenu is OptionsMenu, "the options menu");
             Menu options = TestGame.WaitForInput();
             Assert.IsType<OptionsMenu>(options);
             Assert.Contains("V i e w   C r e d i t s", options.SelectedItem.text);
@@ -153,7 +153,7 @@ namespace Puzzwords.Tests
         public void UnlockFullVersionOpensTheMarketplaceAndTheGameStaysATrial()
         {
             TestGame.ToMainMenu();
-            Play.Choose("U n l o c k   F u l l   V e r s i o n");
+            TestGame.Select("U n l o c k   F u l l   V e r s i o n");
             Menu unlock = TestGame.WaitForInput();
             Assert.IsType<UnlockGameMenu>(unlock);
             Assert.Contains("U n l o c k   F u l l   V e r s i o n", unlock.SelectedItem.text);
@@ -163,7 +163,7 @@ namespace Puzzwords.Tests
             guide.Enabled = false;
             try
             {
-                Play.Tap(Pad.A, () => unlock.selectionMade, "the choice of Unlock Full Version");
+                TestGame.Tap(Pad.A, () => unlock.selectionMade, "the choice of Unlock Full Version");
                 TestGame.Until(() => Guide.IsVisible, 40, "the marketplace");
                 TestGame.Frames(10);
             }
@@ -191,7 +191,7 @@ namespace Puzzwords.Tests
             TestGame.Game.Exiting += exiting;
             try
             {
-                Play.Choose("E x i t   G a m e");
+                TestGame.Select("E x i t   G a m e");
                 Assert.True(exits > 0, "Exiting was not raised");
             }
             finally

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Highscores;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -117,9 +116,9 @@ namespace Puzzwords.Tests
             // The others report their scores; one of them reaches the target.
             SendRaceData(third, 1);
             SendRaceData(second, VersusRace.matchRules.winTarget);
-            TestGame.Until(() => RaceMenu(mine) is BigRaceOverMenu, 10, "the result screen");
-            Assert.Equal("FINISH", RaceMenu(mine).text1);
-            Assert.Equal("3RD PLACE", RaceMenu(mine).text2);
+            TestGame.Until(() => TestGame.MenuOf(mine) is BigRaceOverMenu, 10, "the result screen");
+            Assert.Equal("FINISH", TestGame.MenuOf(mine).text1);
+            Assert.Equal("3RD PLACE", TestGame.MenuOf(mine).text2);
         }
 
         [Fact]
@@ -163,8 +162,7 @@ namespace Puzzwords.Tests
             TestGame.ToMainMenu();
             GamerServicesStub.SignIn(PlayerIndex.Two, "Guest");
             NetworkSession host = Host();
-            TestGame.Select("X B O X");
-            TestGame.Until(() => TestGame.TopMenu is NetworkMenu, 60, "the network menu");
+            ToNetworkMenu();
             TestGame.Select("F i n d");
             TestGame.Until(() => TestGame.TopMenu is FindServerMenu, 60, "the session list");
             TestGame.Select(host.Host.Gamertag);
@@ -188,8 +186,7 @@ namespace Puzzwords.Tests
             GamerServicesStub.SignIn(PlayerIndex.Two, "Guest");
             NetworkSession started = Host();
             started.StartGame();
-            TestGame.Select("X B O X");
-            TestGame.Until(() => TestGame.TopMenu is NetworkMenu, 60, "the network menu");
+            ToNetworkMenu();
             TestGame.Select("Q u i c k");
             TestGame.Until(() => ((NetworkMenu)TestGame.TopMenu).errorMessage != null, 30, "an error message");
             Assert.Equal("Session Not Joinable", ((NetworkMenu)TestGame.TopMenu).errorMessage);
@@ -206,13 +203,21 @@ namespace Puzzwords.Tests
         }
 
         /// <summary>
+        /// From the main menu (built for the full version) through XBOX LIVE to the network menu.
+        /// </summary>
+        static void ToNetworkMenu()
+        {
+            TestGame.Select("X B O X");
+            TestGame.Until(() => TestGame.TopMenu is NetworkMenu, 60, "the network menu");
+        }
+
+        /// <summary>
         /// From the main menu (built for the full version) through XBOX LIVE and Create Session,
         /// with the public slots raised from two, to the lobby.
         /// </summary>
         static void CreateSession(int slots)
         {
-            TestGame.Select("X B O X");
-            TestGame.Until(() => TestGame.TopMenu is NetworkMenu, 60, "the network menu");
+            ToNetworkMenu();
             TestGame.Select("C r e a t e");
             TestGame.Until(() => TestGame.TopMenu is NetRaceOptionsMenu, 60, "the race options");
             TestGame.WaitForInput();
@@ -307,15 +312,6 @@ namespace Puzzwords.Tests
         }
 
         /// <summary>
-        /// The menu a race board shows over itself (its result screen), or null.
-        /// </summary>
-        static Menu RaceMenu(Puzzle race)
-        {
-            MovieClip menus = (MovieClip)typeof(Puzzle).GetField("menus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(race);
-            return menus.OfType<Menu>().FirstOrDefault();
-        }
-
-        /// <summary>
         /// The board's letters, column by column, with a space for an empty cell.
         /// </summary>
         static string Board(Puzzle race)
@@ -337,9 +333,7 @@ namespace Puzzwords.Tests
 
         void Until(Func<bool> condition, int maxFrames, string what)
         {
-            for (int i = 0; i < maxFrames && !condition(); i++)
-                Frames(1);
-            Assert.True(condition(), "timed out waiting for " + what);
+            TestGame.Until(condition, maxFrames, what, () => Frames(1));
         }
 
         /// <summary>

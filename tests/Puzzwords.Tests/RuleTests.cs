@@ -34,13 +34,13 @@ namespace Puzzwords.Tests
             ArcadePuzzle game = SinglePlayerGame.Start<ArcadePuzzle>(Arcade);
             SinglePlayerGame.SkipTutorial(game);
             // CAT is formed on row 12; when it is cleared, E and G fall onto G: EGG, down column 2.
-            SinglePlayerGame.Place(game, 2, 10, 'E');
-            SinglePlayerGame.Place(game, 2, 11, 'G');
-            SinglePlayerGame.Place(game, 2, 12, 'C');
-            SinglePlayerGame.Place(game, 2, 13, 'G');
-            SinglePlayerGame.Place(game, 3, 12, 'A');
-            SinglePlayerGame.Place(game, 3, 13, 'Q');
-            SinglePlayerGame.Place(game, 4, 13, 'Q');
+            TestGame.Place(game, 2, 10, "E");
+            TestGame.Place(game, 2, 11, "G");
+            TestGame.Place(game, 2, 12, "C");
+            TestGame.Place(game, 2, 13, "G");
+            TestGame.Place(game, 3, 12, "A");
+            TestGame.Place(game, 3, 13, "Q");
+            TestGame.Place(game, 4, 13, "Q");
             SinglePlayerGame.Drop(game, "QQT");
             SinglePlayerGame.WaitForNextPiece(game);
 
@@ -53,9 +53,7 @@ namespace Puzzwords.Tests
         {
             ArcadePuzzle game = SinglePlayerGame.Start<ArcadePuzzle>(Arcade);
             SinglePlayerGame.SkipTutorial(game);
-            SinglePlayerGame.Place(game, 1, 13, 'C');
-            SinglePlayerGame.Place(game, 2, 13, 'A');
-            SinglePlayerGame.Place(game, 3, 13, 'T');
+            TestGame.Place(game, 1, 13, "CAT");
             SinglePlayerGame.Drop(game, "NNS");
             SinglePlayerGame.WaitForNextPiece(game);
             Assert.Equal(24, game.Score);
@@ -63,7 +61,7 @@ namespace Puzzwords.Tests
             Assert.Equal('1', game.CurrPiece.blocks[2].Letter);
 
             // The small bomb lands at (4, 11) on two rows of N (1 point each) from column 2 to 6.
-            int piecesLeft = SinglePlayerGame.Get<int>(game, "piecesLeft");
+            int piecesLeft = TestGame.Get<int>(game, "piecesLeft");
             NRows(game, 2, 6);
             SinglePlayerGame.Drop(game, "");
             SinglePlayerGame.WaitForNextPiece(game);
@@ -74,13 +72,10 @@ namespace Puzzwords.Tests
                 Assert.NotNull(game.GetBlock(px, 13));
             }
             // A piece for every three blocks bombed; the bomb itself was the piece used.
-            Assert.Equal(piecesLeft + 3 / 3 - 1, SinglePlayerGame.Get<int>(game, "piecesLeft"));
+            Assert.Equal(piecesLeft + 3 / 3 - 1, TestGame.Get<int>(game, "piecesLeft"));
 
             Array.Clear(game.blocks);
-            SinglePlayerGame.Place(game, 0, 13, 'H');
-            SinglePlayerGame.Place(game, 1, 13, 'O');
-            SinglePlayerGame.Place(game, 2, 13, 'R');
-            SinglePlayerGame.Place(game, 3, 13, 'S');
+            TestGame.Place(game, 0, 13, "HORS");
             SinglePlayerGame.Drop(game, "QNE");
             SinglePlayerGame.WaitForNextPiece(game);
             Assert.Equal(27 + 40, game.Score);
@@ -103,34 +98,32 @@ namespace Puzzwords.Tests
         {
             ArcadePuzzle game = SinglePlayerGame.Start<ArcadePuzzle>(Arcade);
             SinglePlayerGame.SkipTutorial(game);
-            int piecesLeft = SinglePlayerGame.Get<int>(game, "piecesLeft");
-            SinglePlayerGame.Set(game, "levelScore", 90);
-            SinglePlayerGame.Place(game, 2, 13, 'F');
-            SinglePlayerGame.Place(game, 3, 13, 'O');
+            int piecesLeft = TestGame.Get<int>(game, "piecesLeft");
+            TestGame.Set(game, "levelScore", 90);
+            TestGame.Place(game, 2, 13, "FO");
             SinglePlayerGame.Drop(game, "QQX");
-            TestGame.Until(() => SinglePlayerGame.MenuOf(game) is LevelUpMenu, 100, "the level-up screen");
+            TestGame.Until(() => TestGame.MenuOf(game) is LevelUpMenu, 100, "the level-up screen");
 
             // FOX scores 39 (over 24: one piece), and a quick level two more.
-            LevelUpMenu levelUp = (LevelUpMenu)SinglePlayerGame.MenuOf(game);
+            LevelUpMenu levelUp = (LevelUpMenu)TestGame.MenuOf(game);
             Assert.Equal(2, levelUp.txt1);
             Assert.Equal(1, levelUp.txt2);
             TestGame.Pad1.Press(Pad.A);
             SinglePlayerGame.WaitForNextPiece(game);
-            Assert.Equal(2, SinglePlayerGame.Get<int>(game, "currLevel"));
-            Assert.Equal(18, SinglePlayerGame.Get<int>(game, "INIT_FALLDELAY"));
-            Assert.Equal(125, SinglePlayerGame.Get<int>(game, "scoreNeeded"));
-            Assert.Equal(piecesLeft + 1 + 2 - 1, SinglePlayerGame.Get<int>(game, "piecesLeft"));
+            Assert.Equal(2, TestGame.Get<int>(game, "currLevel"));
+            Assert.Equal(18, TestGame.Get<int>(game, "INIT_FALLDELAY"));
+            Assert.Equal(125, TestGame.Get<int>(game, "scoreNeeded"));
+            Assert.Equal(piecesLeft + 1 + 2 - 1, TestGame.Get<int>(game, "piecesLeft"));
 
             Array.Clear(game.blocks);
-            SinglePlayerGame.Set(game, "currLevel", 6);
-            SinglePlayerGame.Set(game, "levelScore", 124);
-            SinglePlayerGame.Place(game, 2, 13, 'F');
-            SinglePlayerGame.Place(game, 3, 13, 'O');
+            TestGame.Set(game, "currLevel", 6);
+            TestGame.Set(game, "levelScore", 124);
+            TestGame.Place(game, 2, 13, "FO");
             SinglePlayerGame.Drop(game, "QQX");
-            TestGame.Until(() => SinglePlayerGame.MenuOf(game) is UnlockGameMenu, 100, "the unlock screen at level 7");
+            TestGame.Until(() => TestGame.MenuOf(game) is UnlockGameMenu, 100, "the unlock screen at level 7");
             SinglePlayerGame.Choose(game, "- E x i t -");
-            TestGame.Until(() => SinglePlayerGame.MenuOf(game) is GameOverMenu, 60, "game over");
-            Assert.Equal(7, SinglePlayerGame.Get<int>(game, "currLevel"));
+            TestGame.Until(() => TestGame.MenuOf(game) is GameOverMenu, 60, "game over");
+            Assert.Equal(7, TestGame.Get<int>(game, "currLevel"));
         }
 
         static void NRows(Puzzle game, int fromPx, int toPx)
@@ -138,7 +131,7 @@ namespace Puzzwords.Tests
             for (int px = fromPx; px <= toPx; px++)
                 for (int py = 12; py < 14; py++)
                     if (game.GetBlock(px, py) == null)
-                        SinglePlayerGame.Place(game, px, py, 'N');
+                        TestGame.Place(game, px, py, "N");
         }
     }
 }

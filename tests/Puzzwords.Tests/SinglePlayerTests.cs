@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
@@ -15,13 +14,12 @@ namespace Puzzwords.Tests
         {
             ArcadePuzzle game = SinglePlayerGame.Start<ArcadePuzzle>(Arcade);
             SinglePlayerGame.SkipTutorial(game);
-            int piecesLeft = SinglePlayerGame.Get<int>(game, "piecesLeft");
+            int piecesLeft = TestGame.Get<int>(game, "piecesLeft");
             float y = game.CurrPiece.y;
             TestGame.Frames(30);
             Assert.True(game.CurrPiece.y > y, "the piece does not fall");
 
-            SinglePlayerGame.Place(game, 2, 13, 'C');
-            SinglePlayerGame.Place(game, 3, 13, 'A');
+            TestGame.Place(game, 2, 13, "CA");
             SinglePlayerGame.Drop(game, "QQT");
             SinglePlayerGame.WaitForNextPiece(game);
 
@@ -30,7 +28,7 @@ namespace Puzzwords.Tests
             Assert.Equal(15, game.Score);
             Assert.Null(game.GetBlock(2, 13));
             Assert.Null(game.GetBlock(3, 13));
-            Assert.Equal(piecesLeft - 1, SinglePlayerGame.Get<int>(game, "piecesLeft"));
+            Assert.Equal(piecesLeft - 1, TestGame.Get<int>(game, "piecesLeft"));
         }
 
         [Fact]
@@ -51,9 +49,9 @@ namespace Puzzwords.Tests
                 SinglePlayerGame.SkipTutorial(game);
 
                 // The clock is 5 minutes; the test sets the time left to one second and lets it run.
-                SinglePlayerGame.Set(game, "Seconds", TimeSpan.FromSeconds(1));
-                TestGame.Until(() => SinglePlayerGame.MenuOf(game) is GameOverMenu, 60, "time over");
-                Menu menu = SinglePlayerGame.MenuOf(game);
+                TestGame.Set(game, "Seconds", TimeSpan.FromSeconds(1));
+                TestGame.Until(() => TestGame.MenuOf(game) is GameOverMenu, 60, "time over");
+                Menu menu = TestGame.MenuOf(game);
                 Assert.Equal("TIME OVER", menu.text1 + " " + menu.text2);
                 Assert.Equal(Puzzle.GameStates.GameOver, game.GameState);
             }
@@ -78,16 +76,15 @@ namespace Puzzwords.Tests
                 Assert.Equal(typeof(Puzzle), game.GetType());
                 SinglePlayerGame.SkipTutorial(game);
 
-                int wordsNeeded = SinglePlayerGame.Get<int>(game, "wordsNeeded");
-                SinglePlayerGame.Set(game, "levelWords", wordsNeeded - 1);
-                SinglePlayerGame.Place(game, 2, 13, 'C');
-                SinglePlayerGame.Place(game, 3, 13, 'A');
+                int wordsNeeded = TestGame.Get<int>(game, "wordsNeeded");
+                TestGame.Set(game, "levelWords", wordsNeeded - 1);
+                TestGame.Place(game, 2, 13, "CA");
                 SinglePlayerGame.Drop(game, "QQT");
-                TestGame.Until(() => SinglePlayerGame.Get<int>(game, "currLevel") == 2, 150, "the level-up");
+                TestGame.Until(() => TestGame.Get<int>(game, "currLevel") == 2, 150, "the level-up");
 
                 Assert.Contains(game, clip => clip is mcLevelUp);
-                Assert.Equal(0, SinglePlayerGame.Get<int>(game, "levelWords"));
-                Assert.Equal(12, SinglePlayerGame.Get<int>(game, "wordsNeeded"));
+                Assert.Equal(0, TestGame.Get<int>(game, "levelWords"));
+                Assert.Equal(12, TestGame.Get<int>(game, "wordsNeeded"));
             }
             finally
             {
@@ -99,14 +96,14 @@ namespace Puzzwords.Tests
         public void TutorialIsShownAtTheStartOfAGameAndAButtonSkipsIt()
         {
             ArcadePuzzle game = SinglePlayerGame.Start<ArcadePuzzle>(Arcade);
-            TutorialMenu tutorial = Assert.IsType<TutorialMenu>(SinglePlayerGame.MenuOf(game));
+            TutorialMenu tutorial = Assert.IsType<TutorialMenu>(TestGame.MenuOf(game));
             ReadyGo ready = game.OfType<ReadyGo>().Single();
-            TestGame.Until(() => SinglePlayerGame.Get<MovieClip>(tutorial, "tut").currentFrame > 40, 100, "the tutorial to take input");
+            TestGame.Until(() => TestGame.Get<MovieClip>(tutorial, "tut").currentFrame > 40, 100, "the tutorial to take input");
             Assert.True(game.gamePaused);
             Assert.Equal(1, ready.currentFrame);
 
             TestGame.Pad1.Press(Pad.A);
-            Assert.Null(SinglePlayerGame.MenuOf(game));
+            Assert.Null(TestGame.MenuOf(game));
             Assert.False(game.gamePaused);
             SinglePlayerGame.WaitForNextPiece(game);
             Assert.NotNull(game.CurrPiece);
@@ -117,15 +114,13 @@ namespace Puzzwords.Tests
         {
             ArcadePuzzle game = SinglePlayerGame.Start<ArcadePuzzle>(Arcade);
             SinglePlayerGame.SkipTutorial(game);
-            SinglePlayerGame.Place(game, 1, 13, 'C');
-            SinglePlayerGame.Place(game, 2, 13, 'A');
-            SinglePlayerGame.Place(game, 3, 13, 'T');
+            TestGame.Place(game, 1, 13, "CAT");
             SinglePlayerGame.Drop(game, "QQS");
 
             // "CATS" is found as a form of CAT, whose WordNet glosses are shown.
-            TextField definition = SinglePlayerGame.Get<TextField>(game, "definition");
+            TextField definition = TestGame.Get<TextField>(game, "definition");
             TestGame.Until(() => definition.text != "", 150, "the definition");
-            Assert.Equal("CATS", SinglePlayerGame.Get<string>(game, "lastWord"));
+            Assert.Equal("CATS", TestGame.Get<string>(game, "lastWord"));
             Assert.Contains("noun : feline mammal usually having thick soft fur and no ability to roar", definition.text);
             Assert.Contains("2 : an informal term for a youth or man", definition.text);
             Assert.Contains("verb : beat with a cat-o'-nine-tails", definition.text);
@@ -138,14 +133,14 @@ namespace Puzzwords.Tests
             SinglePlayerGame.SkipTutorial(game);
 
             TestGame.Pad1.Press(Pad.Start);
-            Assert.Equal("PAUSED", SinglePlayerGame.MenuOf(game).text1);
+            Assert.Equal("PAUSED", TestGame.MenuOf(game).text1);
             Assert.True(game.gamePaused);
             Assert.False(game.visible);
             float y = game.CurrPiece.y;
             TestGame.Frames(30);
             Assert.Equal(y, game.CurrPiece.y);
             SinglePlayerGame.Choose(game, "- R e s u m e -");
-            Assert.Null(SinglePlayerGame.MenuOf(game));
+            Assert.Null(TestGame.MenuOf(game));
             Assert.False(game.gamePaused);
             TestGame.Frames(30);
             Assert.True(game.CurrPiece.y > y, "the game does not go on after resume");
@@ -155,11 +150,11 @@ namespace Puzzwords.Tests
             SinglePlayerGame.Choose(game, "- R e s t a r t -");
             Assert.Equal(Puzzle.GameStates.GetReady, game.GameState);
             Assert.Equal(0, game.Score);
-            Assert.Null(SinglePlayerGame.MenuOf(game));
+            Assert.Null(TestGame.MenuOf(game));
             SinglePlayerGame.WaitForNextPiece(game);
 
             SinglePlayerGame.FillToTheTop(game);
-            Menu gameOver = SinglePlayerGame.MenuOf(game);
+            Menu gameOver = TestGame.MenuOf(game);
             Assert.Equal("GAME OVER", gameOver.text1 + " " + gameOver.text2);
             SinglePlayerGame.Choose(game, "- R e t r y -");
             Assert.Equal(Puzzle.GameStates.GetReady, game.GameState);
@@ -186,8 +181,6 @@ namespace Puzzwords.Tests
         public static void ToSingleMenu()
         {
             TestGame.ToMainMenu();
-            // As EndGame does: ends the definition lookups of games that tests left without quitting.
-            Puzzle.StopBackgroundThread();
             TestGame.Select("- S i n g l e   P l a y e r -");
         }
 
@@ -211,36 +204,16 @@ namespace Puzzwords.Tests
             }
         }
 
-        /// <summary>
-        /// The menu the game shows over its board (tutorial, pause, game over, level up), or null.
-        /// </summary>
-        public static Menu MenuOf(Puzzle game)
-        {
-            return Get<MovieClip>(game, "menus").OfType<Menu>().LastOrDefault();
-        }
-
         public static void SkipTutorial(Puzzle game)
         {
-            TestGame.Until(() => MenuOf(game) is TutorialMenu tutorial && Get<MovieClip>(tutorial, "tut").currentFrame > 40, 100, "the tutorial");
+            TestGame.Until(() => TestGame.MenuOf(game) is TutorialMenu tutorial && TestGame.Get<MovieClip>(tutorial, "tut").currentFrame > 40, 100, "the tutorial");
             TestGame.Pad1.Press(Pad.A);
             WaitForNextPiece(game);
         }
 
         public static void WaitForNextPiece(Puzzle game)
         {
-            TestGame.Until(() => game.GameState == Puzzle.GameStates.Normal && MenuOf(game) == null, 300, "the next piece");
-        }
-
-        /// <summary>
-        /// Puts a letter block on the board.
-        /// </summary>
-        public static void Place(Puzzle game, int px, int py, char letter)
-        {
-            Block block = new Block(letter);
-            block.px = px;
-            block.py = py;
-            block.parent = game;
-            game.blocks[Puzzle.GetID(px, py)] = block;
+            TestGame.Until(() => game.GameState == Puzzle.GameStates.Normal && TestGame.MenuOf(game) == null, 300, "the next piece");
         }
 
         /// <summary>
@@ -262,9 +235,9 @@ namespace Puzzwords.Tests
         public static void FillToTheTop(Puzzle game)
         {
             for (int py = 3; py < Puzzle.MAX_PY; py++)
-                Place(game, 4, py, 'Q');
+                TestGame.Place(game, 4, py, "Q");
             Drop(game, "QQQ");
-            TestGame.Until(() => MenuOf(game) is GameOverMenu, 60, "game over");
+            TestGame.Until(() => TestGame.MenuOf(game) is GameOverMenu, 60, "game over");
         }
 
         /// <summary>
@@ -273,35 +246,8 @@ namespace Puzzwords.Tests
         public static void Choose(Puzzle game, string text)
         {
             TestGame.Frames(8);
-            Menu menu = MenuOf(game);
-            for (int i = 0; !menu.SelectedItem.text.Contains(text); i++)
-            {
-                Assert.True(i < menu.Count, "no item \"" + text + "\" in " + menu.text1);
-                TestGame.Pad1.Press(Pad.Down);
-            }
-            TestGame.Pad1.Press(Pad.A);
+            TestGame.Choose(TestGame.MenuOf(game), text);
             TestGame.Frames(20);
-        }
-
-        static FieldInfo Field(Type type, string name)
-        {
-            for (; type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                    return field;
-            }
-            throw new MissingFieldException(name);
-        }
-
-        public static T Get<T>(object obj, string name)
-        {
-            return (T)Field(obj.GetType(), name).GetValue(obj);
-        }
-
-        public static void Set(object obj, string name, object value)
-        {
-            Field(obj.GetType(), name).SetValue(obj, value);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -95,9 +94,9 @@ namespace Puzzwords.Tests
                 Assert.NotNull(Gamer.SignedInGamers[PlayerIndex.One]);
                 Assert.Equal(4321, Play.SavedStats().AllTime.arcade.score);
 
-                Play.Choose("O p t i o n s");
-                Play.Choose("R e s e t   S t a t s");
-                Play.Choose("Yes");
+                TestGame.Select("O p t i o n s");
+                TestGame.Select("R e s e t   S t a t s");
+                TestGame.Select("Yes");
                 TestGame.Until(() => TestGame.TopMenu is OptionsMenu, 60, "the options menu");
                 Assert.Equal(0, Play.SavedStats().AllTime.arcade.score);
             }
@@ -114,49 +113,10 @@ namespace Puzzwords.Tests
     }
 
     /// <summary>
-    /// Steps the tests of stats, menus and highscores share. A button is held until the game has
-    /// taken it and then let go, so that a press is neither missed nor seen again by the menu
-    /// that comes next.
+    /// Steps the tests of stats, menus and highscores share.
     /// </summary>
     static class Play
     {
-        public static void Tap(int button, Func<bool> taken, string what)
-        {
-            TestGame.Pad1.Hold(button, true);
-            try
-            {
-                TestGame.Until(taken, 60, what);
-            }
-            finally
-            {
-                TestGame.Pad1.Hold(button, false);
-                TestGame.Frames(1);
-            }
-        }
-
-        /// <summary>
-        /// Moves the top menu's selection down to the item whose text holds the given text.
-        /// </summary>
-        public static Menu MoveTo(string text)
-        {
-            Menu menu = TestGame.WaitForInput();
-            if (!menu.SelectedItem.text.Contains(text))
-            {
-                Tap(Pad.Down, () => menu.SelectedItem.text.Contains(text), "\"" + text + "\" in " + menu.GetType().Name);
-            }
-            return menu;
-        }
-
-        /// <summary>
-        /// Moves to the item, presses A on it and waits for the item to act.
-        /// </summary>
-        public static void Choose(string text)
-        {
-            Menu menu = MoveTo(text);
-            Tap(Pad.A, () => menu.selectionMade, "the choice of \"" + text + "\"");
-            TestGame.Frames(25);
-        }
-
         /// <summary>
         /// From the main menu, starts Marathon (the full version's) and holds Down until the board
         /// fills, then lets the game record the game over.
@@ -170,11 +130,11 @@ namespace Puzzwords.Tests
 
         public static Puzzle StartMarathon()
         {
-            Choose("S i n g l e");
-            Choose("M a r a t h o n");
+            TestGame.Select("S i n g l e");
+            TestGame.Select("M a r a t h o n");
             TestGame.Until(() => TestGame.Game.scene.OfType<Puzzle>().Any(), 100, "the marathon board");
             Puzzle puzzle = TestGame.Game.scene.OfType<Puzzle>().First();
-            Tap(Pad.B, () => !puzzle.gamePaused, "the tutorial to close");
+            TestGame.Tap(Pad.B, () => !puzzle.gamePaused, "the tutorial to close");
             return puzzle;
         }
 
@@ -191,10 +151,7 @@ namespace Puzzwords.Tests
         /// </summary>
         public static void QuitToMainMenu(Puzzle puzzle)
         {
-            MovieClip menus = (MovieClip)typeof(Puzzle).GetField("menus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(puzzle);
-            Menu gameOver = menus.OfType<GameOverMenu>().Single();
-            Tap(Pad.Down, () => gameOver.SelectedItem.text.Contains("Q u i t"), "Quit on the game-over menu");
-            Tap(Pad.A, () => gameOver.selectionMade, "the choice of Quit");
+            TestGame.Choose(TestGame.BoardMenus(puzzle).OfType<GameOverMenu>().Single(), "Q u i t");
             TestGame.Until(() => TestGame.TopMenu is MainMenu, 100, "the main menu after quitting");
             TestGame.WaitForInput();
         }
@@ -206,7 +163,7 @@ namespace Puzzwords.Tests
         public static void NextStart()
         {
             TestGame.WaitForInput();
-            Tap(Pad.B, () => TestGame.TopMenu is StartMenu, "the title screen");
+            TestGame.Tap(Pad.B, () => TestGame.TopMenu is StartMenu, "the title screen");
             PressStart();
         }
 
@@ -216,7 +173,7 @@ namespace Puzzwords.Tests
         public static void PressStart()
         {
             Menu title = TestGame.WaitForInput();
-            Tap(Pad.Start, () => title.selectionMade, "Press START");
+            TestGame.Tap(Pad.Start, () => title.selectionMade, "Press START");
             TestGame.Until(() => TestGame.TopMenu is MainMenu, 200, "the main menu");
             TestGame.WaitForInput();
         }

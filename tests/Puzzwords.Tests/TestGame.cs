@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -40,7 +41,7 @@ namespace Puzzwords.Tests
             // One update a frame, even when the machine is slow, so that a press held for some
             // frames is seen by the game for that many updates.
             Game.MaxElapsedTime = Game.TargetElapsedTime;
-            platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+            platform = Get<object>(Game, "Platform");
             pollEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
             Pad1 = new Pad();
             Until(() => { SawIntro |= Game.scene.Count > 0 && Game.scene[0] is Intro; return TopMenu is StartMenu; }, 400, "the title screen");
@@ -70,6 +71,8 @@ namespace Puzzwords.Tests
             }
             else
             {
+                // As EndGame does: ends the definition lookup of a game dropped here without it.
+                Puzzle.StopBackgroundThread();
                 Game.scene.Clear();
                 Game.menus.Clear();
                 Game.menus.Add(new MainMenu(Players.Instance[0].input.playerIndex));
@@ -89,18 +92,63 @@ namespace Puzzwords.Tests
         }
 
         /// <summary>
-        /// Moves the top menu's selection down to the item whose text holds the given text, and
-        /// presses A on it.
+        /// Holds a button of Pad1 until the game has taken it and then lets it go, so that a press
+        /// is neither missed nor seen again by the menu that comes next.
+        /// </summary>
+        public static void Tap(int button, Func<bool> taken, string what)
+        {
+            Pad1.Hold(button, true);
+            try
+            {
+                Until(taken, 60, what);
+            }
+            finally
+            {
+                Pad1.Hold(button, false);
+                Frames(1);
+            }
+        }
+
+        /// <summary>
+        /// Waits until the top menu takes input and moves its selection down to the item whose
+        /// text holds the given text.
+        /// </summary>
+        public static Menu MoveTo(string text)
+        {
+            return MoveTo(WaitForInput(), text);
+        }
+
+        /// <summary>
+        /// Moves a menu's selection down to the item whose text holds the given text; Down is
+        /// held, and the menu repeats it, until the item is selected.
+        /// </summary>
+        public static Menu MoveTo(Menu menu, string text)
+        {
+            Assert.True(menu.OfType<MenuItem>().Any(item => item.text.Contains(text)), "no item \"" + text + "\" in " + menu.GetType().Name);
+            if (!menu.SelectedItem.text.Contains(text))
+            {
+                Tap(Pad.Down, () => menu.SelectedItem.text.Contains(text), "\"" + text + "\" in " + menu.GetType().Name);
+            }
+            return menu;
+        }
+
+        /// <summary>
+        /// Moves a menu's selection to the item and presses A on it, until the menu has taken the
+        /// choice; the item acts some frames later.
+        /// </summary>
+        public static void Choose(Menu menu, string text)
+        {
+            MoveTo(menu, text);
+            Tap(Pad.A, () => menu.selectionMade, "the choice of \"" + text + "\"");
+        }
+
+        /// <summary>
+        /// Chooses the item of the top menu whose text holds the given text, once the menu takes
+        /// input, and waits for the item to act.
         /// </summary>
         public static void Select(string text)
         {
-            Menu menu = WaitForInput();
-            for (int i = 0; !menu.SelectedItem.text.Contains(text); i++)
-            {
-                Assert.True(i < menu.Count, "no item \"" + text + "\" in " + menu.GetType().Name);
-                Pad1.Press(Pad.Down);
-            }
-            Pad1.Press(Pad.A);
+            Choose(WaitForInput(), text);
             Frames(25);
         }
 
@@ -118,11 +166,20 @@ namespace Puzzwords.Tests
         /// </summary>
         public static void Until(Func<bool> condition, int maxFrames, string what)
         {
+            Until(condition, maxFrames, what, () => Frames(1));
+        }
+
+        /// <summary>
+        /// Runs frames, each by the given step, until the condition holds; fails the test after
+        /// maxFrames.
+        /// </summary>
+        public static void Until(Func<bool> condition, int maxFrames, string what, Action frame)
+        {
             for (int i = 0; i < maxFrames; i++)
             {
                 if (condition())
                     return;
-                Frames(1);
+                frame();
             }
             Assert.True(condition(), "timed out waiting for " + what);
         }
@@ -130,6 +187,67 @@ namespace Puzzwords.Tests
         public static string SavedFile(string name)
         {
             return Path.Combine(SaveFolder, "Puzzwords", name);
+        }
+
+        /// <summary>
+        /// The menus a board shows over itself (tutorial, pause, game over, level up, a race's
+        /// result), which are not in Game1.menus.
+        /// </summary>
+        public static IEnumerable<Menu> BoardMenus(Puzzle board)
+        {
+            return Get<MovieClip>(board, "menus").OfType<Menu>();
+        }
+
+        /// <summary>
+        /// The menu the board shows over itself, or null.
+        /// </summary>
+        public static Menu MenuOf(Puzzle board)
+        {
+            return BoardMenus(board).LastOrDefault();
+        }
+
+        /// <summary>
+        /// Lays letter blocks on a board from left to right, from column px of row py.
+        /// </summary>
+        public static void Place(Puzzle board, int px, int py, string letters)
+        {
+            foreach (char letter in letters)
+            {
+                Block block = new Block(letter);
+                block.px = px++;
+                block.py = py;
+                block.parent = board;
+                board.blocks[block.ID] = block;
+            }
+        }
+
+        /// <summary>
+        /// A field of the type or of a type it derives from, public or not, instance or static.
+        /// </summary>
+        static FieldInfo Field(Type type, string name)
+        {
+            for (; type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null)
+                    return field;
+            }
+            throw new MissingFieldException(name);
+        }
+
+        public static T Get<T>(object obj, string name)
+        {
+            return (T)Field(obj.GetType(), name).GetValue(obj);
+        }
+
+        public static T GetStatic<T>(Type type, string name)
+        {
+            return (T)Field(type, name).GetValue(null);
+        }
+
+        public static void Set(object obj, string name, object value)
+        {
+            Field(obj.GetType(), name).SetValue(obj, value);
         }
     }
 
@@ -155,7 +273,7 @@ namespace Puzzwords.Tests
         {
             if (attach == null)
             {
-                IntPtr sdl = (IntPtr)typeof(Game).Assembly.GetType("Sdl").GetField("NativeLibrary").GetValue(null);
+                IntPtr sdl = TestGame.GetStatic<IntPtr>(typeof(Game).Assembly.GetType("Sdl"), "NativeLibrary");
                 attach = Marshal.GetDelegateForFunctionPointer<AttachVirtual>(NativeLibrary.GetExport(sdl, "SDL_JoystickAttachVirtual"));
                 open = Marshal.GetDelegateForFunctionPointer<Open>(NativeLibrary.GetExport(sdl, "SDL_JoystickOpen"));
                 setButton = Marshal.GetDelegateForFunctionPointer<SetButton>(NativeLibrary.GetExport(sdl, "SDL_JoystickSetVirtualButton"));

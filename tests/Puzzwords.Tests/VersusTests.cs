@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
@@ -38,8 +37,7 @@ namespace Puzzwords.Tests
                 Assert.Equal("WIN!", ResultMenu(cpu).text2);
 
                 TestGame.Frames(10);
-                MoveTo(ResultMenu(player), "Q u i t");
-                TestGame.Pad1.Press(Pad.A);
+                TestGame.Choose(ResultMenu(player), "Q u i t");
                 TestGame.Until(() => TestGame.TopMenu is MainMenu, 100, "Quit to lead back to the main menu");
             }
             finally
@@ -73,7 +71,7 @@ namespace Puzzwords.Tests
                 // this stand-in hands that text back as if typed; a word typed in lower case, not
                 // in the dictionary, is what reaches it here.
                 VersusRace.matchRules.specialWord = "zorp";
-                MoveTo(TestGame.WaitForInput(), "Objective");
+                TestGame.MoveTo("Objective");
                 for (int i = 0; VersusRace.matchRules.WinCondition != VersusRace.WinCondition.SpecialWord; i++)
                 {
                     Assert.True(i < 10, "Objective never reaches the special word");
@@ -83,7 +81,7 @@ namespace Puzzwords.Tests
                 Assert.Equal("ZORP", VersusRace.matchRules.specialWord);
 
                 // The smallest target: stepping down from 5 reaches 1 before it wraps to 20.
-                MoveTo(TestGame.TopMenu, "Needed To Win");
+                TestGame.MoveTo(TestGame.TopMenu, "Needed To Win");
                 for (int i = 0; VersusRace.matchRules.winTarget != 1; i++)
                 {
                     Assert.True(i < 45, "Needed To Win never reaches 1");
@@ -91,8 +89,7 @@ namespace Puzzwords.Tests
                 }
 
                 TestGame.Select("Start Game");
-                VersusRaceManager manager = null;
-                TestGame.Until(() => (manager = TestGame.Game.scene.OfType<VersusRaceManager>().FirstOrDefault()) != null, 30, "the race");
+                VersusRaceManager manager = WaitForRace("the race");
                 VersusRace left = Board(manager, "p1_puzzle");
                 VersusRace right = Board(manager, "p2_puzzle");
                 Assert.Equal(Players.Instance[1].input.playerIndex, right.player);
@@ -100,7 +97,7 @@ namespace Puzzwords.Tests
                 // The special word waits on the bottom row of player two's board; player two's
                 // first piece, dropped next to it, sets off the word check.
                 Assert.False(WordList.WordExist("ZORP", true));
-                Place(right, "ZORP", 0, 13);
+                TestGame.Place(right, 0, 13, "ZORP");
                 pad2.Hold(Pad.Down, true);
                 TestGame.Until(() => manager.gameState == VersusRaceManager.GameStates.GameOver, 600, "the race to end");
 
@@ -173,10 +170,10 @@ namespace Puzzwords.Tests
 
                 // A 4-letter word on the bottom row earns a bomb; it falls into the middle
                 // column, next to a column of Q and Z, letters the race's letter set never deals.
-                Place(player, "WORD", 0, 13);
-                Place(player, "Z", 5, 11);
-                Place(player, "Q", 5, 12);
-                Place(player, "Z", 5, 13);
+                TestGame.Place(player, 0, 13, "WORD");
+                TestGame.Place(player, 5, 11, "Z");
+                TestGame.Place(player, 5, 12, "Q");
+                TestGame.Place(player, 5, 13, "Z");
                 TestGame.Pad1.Hold(Pad.Down, true);
                 TestGame.Until(() => player.lettersToSend.Count > 0, 600, "a bomb to blow up letters");
                 TestGame.Pad1.Hold(Pad.Down, false);
@@ -210,21 +207,14 @@ namespace Puzzwords.Tests
             TestGame.Select("C P U   R a c e");
             TestGame.Until(() => TestGame.TopMenu is RaceAIOptionsMenu, 60, "the CPU race rules menu");
             TestGame.Select("Start Game");
-            VersusRaceManager manager = null;
-            TestGame.Until(() => (manager = TestGame.Game.scene.OfType<VersusRaceManager>().FirstOrDefault()) != null, 30, "the CPU race");
-            return manager;
+            return WaitForRace("the CPU race");
         }
 
-        /// <summary>
-        /// Moves a menu's selection down to the item whose text holds the given text.
-        /// </summary>
-        static void MoveTo(Menu menu, string text)
+        static VersusRaceManager WaitForRace(string what)
         {
-            for (int i = 0; !menu.SelectedItem.text.Contains(text); i++)
-            {
-                Assert.True(i < 2 * menu.Count, "no item \"" + text + "\" in " + menu.GetType().Name);
-                TestGame.Pad1.Press(Pad.Down);
-            }
+            VersusRaceManager manager = null;
+            TestGame.Until(() => (manager = TestGame.Game.scene.OfType<VersusRaceManager>().FirstOrDefault()) != null, 30, what);
+            return manager;
         }
 
         /// <summary>
@@ -232,38 +222,22 @@ namespace Puzzwords.Tests
         /// </summary>
         static int[] Defaults
         {
-            get { return (int[])typeof(RaceOptionsMenu).GetField("defaults", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
+            get { return TestGame.GetStatic<int[]>(typeof(RaceOptionsMenu), "defaults"); }
         }
 
         static VersusRace Board(VersusRaceManager manager, string field)
         {
-            return (VersusRace)typeof(VersusRaceManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+            return TestGame.Get<VersusRace>(manager, field);
         }
 
         static Menu ResultMenu(VersusRace board)
         {
-            MovieClip menus = (MovieClip)typeof(Puzzle).GetField("menus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(board);
-            return menus.OfType<VersusOverMenu>().Single();
+            return TestGame.BoardMenus(board).OfType<VersusOverMenu>().Single();
         }
 
         static IEnumerable<Block> Blocks(Puzzle board)
         {
             return board.blocks.Where(b => b != null);
-        }
-
-        /// <summary>
-        /// Lays letters on a board from left to right, as the board's own SetBlock does.
-        /// </summary>
-        static void Place(Puzzle board, string letters, int px, int py)
-        {
-            foreach (char c in letters)
-            {
-                Block block = new Block(c);
-                block.px = px++;
-                block.py = py;
-                block.parent = board;
-                board.blocks[block.ID] = block;
-            }
         }
     }
 }
