@@ -92,13 +92,6 @@ namespace Microsoft.Xna.Framework.Net
     {
         public PacketWriter() : base(new MemoryStream()) { }
 
-        public int Length { get { return (int)BaseStream.Length; } }
-        public int Position
-        {
-            get { return (int)BaseStream.Position; }
-            set { BaseStream.Position = value; }
-        }
-
         // Returns the bytes written so far and empties the writer.
         internal byte[] TakeData()
         {
