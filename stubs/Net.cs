@@ -172,8 +172,6 @@ namespace Microsoft.Xna.Framework.Net
     {
         internal LocalNetworkGamer(NetworkSession.Member member, NetworkSession session) : base(member, session) { }
 
-        public SignedInGamer SignedInGamer { get { return member.SignedIn; } }
-
         // Set by this machine, seen by every machine in the session.
         public new bool IsReady
         {
