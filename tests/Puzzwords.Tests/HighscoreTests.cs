@@ -40,7 +40,9 @@ namespace Puzzwords.Tests
                 GamerServicesStub.SignIn(PlayerIndex.Two, "Other Player");
                 WriteTable("OtherMachine", Entry("Other Player", ScoreType.Marathon_AT, 777, "QUIZ"));
                 other = Machine("OtherMachine");
-                TestGame.Until(() => Lines(screen).Contains("Other Player:777:\"QUIZ\""), 60, "the other player's score in the table");
+                // Up to one whole trading turn (20 seconds at 30 updates a second): when both
+                // machines host, they trade only once one of them ends its turn and joins the other.
+                TestGame.Until(() => Lines(screen).Contains("Other Player:777:\"QUIZ\""), 600, "the other player's score in the table");
                 Assert.Contains(Lines(screen), line => line.StartsWith(mine));
             }
             finally
