@@ -62,11 +62,15 @@ namespace Puzzwords
 
         public override void RestartGame()
         {
-            // Resets only the counters set in the constructor. Piece rewards, seconds and gold
-            // bombs stay as they are until the next level clears.
+            // Resets the counters set in the constructor, and the piece rewards, seconds and gold
+            // bombs of the level in play.
             piecesLeft = STARTPIECES;
             levelScore = 0;
             scoreNeeded = 100;
+            pieceReward = 0;
+            pieceDrops = 0;
+            Seconds = 0;
+            goldBombs = 0;
             base.RestartGame();
         }
 
@@ -131,7 +135,7 @@ namespace Puzzwords
 
         protected override void Explode(Block block)
         {
-            // The base explosion adds to comboScore. That points total is moved to bombScore and
+            // The base explosion adds to comboScore. The points it adds are moved to bombScore and
             // comboScore is put back, so bomb points are kept apart from word points until
             // PostComboCheck.
             int sc = comboScore;
@@ -153,7 +157,7 @@ namespace Puzzwords
                     }
                 }
             }
-            bombScore = comboScore;
+            bombScore += comboScore - sc;
             comboScore = sc;
         }
 

@@ -90,7 +90,7 @@ namespace Puzzwords
 
                     // A first place counts as a win only when the session has other gamers, so a
                     // solo race adds no win.
-                    if (Networking.Instance.networkSession != null && Networking.Instance.networkSession.AllGamers.Count > 1)
+                    if (place == 1 && Networking.Instance.networkSession != null && Networking.Instance.networkSession.AllGamers.Count > 1)
                         UpdateWins();
 
                     menu.text2 = place + "ST PLACE";

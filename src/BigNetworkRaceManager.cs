@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -301,9 +302,9 @@ namespace Puzzwords
                     // sender's gamertag, so the field order must match the reads in updateData.
                     packetWriter.Write(allGamerScores[localScoreIdx].isAlive);
                     // The timestamp goes out as DateTime.ToString and is read back with
-                    // DateTime.Parse, so both ends must use the same culture format or the parse
-                    // throws.
-                    packetWriter.Write(allGamerScores[localScoreIdx].When.ToString());
+                    // DateTime.Parse, both in the invariant culture, so peers with different
+                    // regional formats read each other's.
+                    packetWriter.Write(allGamerScores[localScoreIdx].When.ToString(CultureInfo.InvariantCulture));
                     packetWriter.Write(allGamerScores[localScoreIdx].Score);
                     packetWriter.Write(allGamerScores[localScoreIdx].BestWordScore);
                     sender.SendData(packetWriter, SendDataOptions.Reliable | SendDataOptions.InOrder);
@@ -367,7 +368,7 @@ namespace Puzzwords
                         if (r.Gamer == sender.Gamertag)
                         {
                             r.isAlive = packetReader.ReadBoolean();
-                            r.When = DateTime.Parse(packetReader.ReadString());
+                            r.When = DateTime.Parse(packetReader.ReadString(), CultureInfo.InvariantCulture);
                             r.Score = packetReader.ReadInt32();
                             r.BestWordScore = packetReader.ReadInt32();
                         }

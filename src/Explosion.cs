@@ -80,12 +80,10 @@ namespace Puzzwords
 
 		public override void Update()
 		{
-			// This is set on frame 1, then overwritten straight away by the else branch below, so
-			// it never takes effect.
 			if( currentFrame == 1 ) {
 				scale = new Vector2( 0.35f, 0.35f );
 			}
-			if( currentFrame == 2 ) {
+			else if( currentFrame == 2 ) {
 				this.scale = new Vector2( 0.9f, 0.9f );
 			} else {
 				float start = 1.10f;

@@ -133,13 +133,16 @@ namespace Puzzwords
 			    for(int i = 0; i < (int) availableSessions.Count; i++)
                 {
 				    AvailableNetworkSession availableSession = availableSessions[i];
+				    // Each session's figures go on its row, wherever the list has scrolled it.
+				    MenuItem row = (MenuItem) base[i];
+				    if(!row.visible) continue;
 
 				    // Session property 2 holds the win condition; a missing value counts as 0.
 				    VersusRace.WinCondition WIN = (VersusRace.WinCondition) (availableSession.SessionProperties[2] ?? 0);
 				    // Capacity is current players plus open public slots, e.g. 2 present and 2
 				    // open shows "2/4".
-				    MyDrawString(font, availableSession.CurrentGamerCount + "/" + (availableSession.OpenPublicGamerSlots + availableSession.CurrentGamerCount), new Vector2(700, 330 + i * 30), FontAlignment.Right, Color.White);
-				    MyDrawString(font, WIN.ToString(), new Vector2(750, 330 + i * 30), FontAlignment.Left, Color.White);
+				    MyDrawString(font, availableSession.CurrentGamerCount + "/" + (availableSession.OpenPublicGamerSlots + availableSession.CurrentGamerCount), new Vector2(700, row.y), FontAlignment.Right, Color.White);
+				    MyDrawString(font, WIN.ToString(), new Vector2(750, row.y), FontAlignment.Left, Color.White);
 			    }
             }
 			base.Render(offs);

@@ -31,6 +31,7 @@ namespace Puzzwords
 			Rebuild();
 			back_Func = () =>
 			{
+				OnDisposing();
 				Game1.Instance.menus.ClearAll();
 				Game1.Instance.menus.addChild(new HighscoreMenu());
 				(Game1.Instance.menus[1] as Menu).selectedIndex = (int)scoreFilter % 5;

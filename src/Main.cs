@@ -478,7 +478,7 @@ namespace Puzzwords
                                 offset = new Vector2(0, 36);
                                 break;
                         }
-                        block.Render(new Vector2(696, (432 + i * 36)) + offset);
+                        block.Render(new Vector2(696, (428 + i * 36)) + offset);
                     }
                 }
                 else if (currentFrame >= 160)

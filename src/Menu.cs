@@ -107,17 +107,15 @@ namespace Puzzwords
                     }
                     // Back and Start still work on an empty menu. Selection needs at least one
                     // item.
-                    if (this.Count == 0) return;
-
                     //enter select
-                    if (buttons[Input.A])
+                    if (buttons[Input.A] && this.Count > 0)
                     {
                         this.SelectedItem.gotoAndPlay(1);
                         Sound.Play(Sounds.MenuSelect);
                         // After a selection is made, this menu stops reading input.
                         selectionMade = true;
                     }
-                    if (buttons[Input.DOWN])
+                    if (buttons[Input.DOWN] && this.Count > 0)
                     {
                         if (menuWrapping)
                         {
@@ -131,7 +129,7 @@ namespace Puzzwords
                         }
                     }
                     //up
-                    if (buttons[Input.UP])
+                    if (buttons[Input.UP] && this.Count > 0)
                     {
                         selectedIndex--;
                         if (selectedIndex < 0)

@@ -488,7 +488,8 @@ namespace Puzzwords
                     if (!success)
                     {
 
-                        currPiece.SpinPiece((Puzzle)this);
+                        if (pInput.buttons[Input.LTRIGGER]) currPiece.SpinPiece2(this);
+                        else currPiece.SpinPiece((Puzzle)this);
                         currPiece.x = lastPos;
                     }
                 }

@@ -339,9 +339,10 @@ namespace Puzzwords {
                     them.rematch = true;
                     break;
                 case PacketTypes.Quit:
+                    // Quit comes every frame until the QuitAck arrives; only the first is acted
+                    // on, and answered with one QuitAck from UpdateLocalGamer.
+                    if (them.quitting) break;
                     them.quitting = true;
-                    // Every received Quit makes the local side answer with QuitAck from
-                    // UpdateLocalGamer.
                     localRaceBackup[0].doQuitAck = true;
                     if (gameState != GameStates.GameOver) {
                         networkState = NetState.TheyQuit;
@@ -486,7 +487,10 @@ namespace Puzzwords {
             // Quit is sent again every frame while quitting is set, not just once.
             if (me.quitting)
                 sendData(PacketTypes.Quit, gamer);
-            if (me.doQuitAck) sendData(PacketTypes.QuitAck, gamer);
+            if (me.doQuitAck) {
+                sendData(PacketTypes.QuitAck, gamer);
+                me.doQuitAck = false;
+            }
             if (me.CurrPiece != null)
                 sendData(PacketTypes.PieceData, gamer);
             if (me.prevInput.AnyButton != 0)

@@ -183,7 +183,12 @@ namespace Puzzwords
             properties[(int)PROPERTIES.GAME_TYPE] = (int)GAMETYPE.RACE;
             try
             {
-                NetworkSession.BeginFind(sessionType, 1, properties, null, null);
+                // Waits for the find, then joins the first session found.
+                AvailableNetworkSessionCollection availableSessions = NetworkSession.EndFind(NetworkSession.BeginFind(sessionType, 1, properties, null, null));
+                if (availableSessions.Count > 0)
+                {
+                    JoinSession(availableSessions[0], delegate { });
+                }
             }
             catch (Exception e)
             {

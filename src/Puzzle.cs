@@ -238,7 +238,7 @@ namespace Puzzwords
 					        _temp += "<color><FFFF00><size><0.9>" + word + "\n";
 				        }
 
-				        definition.SetText(_temp);
+				        lock (definition) definition.SetText(_temp);
 			        }
 
 			        s.Stop();
@@ -752,7 +752,6 @@ namespace Puzzwords
 						    // A word whose blocks are all already queued for deletion was found
 						    // earlier from another start cell. It is not listed or scored again.
 						    bool recycled = true;
-						    levelWords++;
 
 						    for (int k = 0; k <= j; k++)
 						    {
@@ -769,6 +768,7 @@ namespace Puzzwords
 						    }
     						
 						    if (recycled == true) break;
+						    levelWords++;
 						    if (word.Length > MINLENGTH)
 						    {
 							    // A 5-letter word's big bomb ("2") is never downgraded by a later
@@ -1194,6 +1194,8 @@ namespace Puzzwords
 
 		        // Wait for the worker (background) thread to stop.
 		        backgroundThread.Join();
+		        backgroundThreadExit.Close();
+		        backgroundThread = null;
 	        }
         }
         
@@ -1268,6 +1270,7 @@ namespace Puzzwords
             bestWord = "";
             lastWord = "";
             lookupDef = false;
+            colorTransform = new ColorTransform(Vector4.One, Vector4.Zero);
     		
             if (nextPiece != null)
             {
@@ -1296,6 +1299,7 @@ namespace Puzzwords
 			        Sound.PlayMusic(true);
 		        }
     		
+		        StopBackgroundThread();
 		        backgroundThread = new Thread(BackgroundWorkerThread);
 		        // The definition thread is restarted here, except in VersusBattle.
 		        backgroundThreadExit = new ManualResetEvent(false);
@@ -1384,11 +1388,12 @@ namespace Puzzwords
                             }
                         }
 
-                    // If the spun piece would overlap a column, it is spun again and its old x is
-                    // restored.
+                    // If the spun piece would overlap a column, it is spun back the other way and
+                    // its old x is restored.
                     if (!canSpin)
                     {
-                        currPiece.SpinPiece(this);
+                        if (k.buttons[Input.LTRIGGER]) currPiece.SpinPiece2(this);
+                        else currPiece.SpinPiece(this);
                         currPiece.x = cX;
                     }
                 }
@@ -1889,7 +1894,7 @@ namespace Puzzwords
                 new Vector2(1050, 264),
                 FontAlignment.Right, Color.Yellow, Vector2.One, Vector2.One * 3f);
 
-            definition.Render();
+            lock (definition) definition.Render();
             MyDrawString(Font, lastWord,
                 new Vector2(115, 217),
                 FontAlignment.Left, Color.Yellow, Vector2.One, Vector2.One * 2f);

@@ -198,13 +198,13 @@ namespace Puzzwords
                     {
                         if (!Guide.IsVisible)
                         {
-                            // Because LoadPlayerStats can finish before the Guide is seen as open,
-                            // the callback's state may be overwritten by SelectStorage_2 below.
-                            // SelectStorage_2 then holds until the callback sets a new state.
-                            LoadPlayerStats();
-
+                            // The wait is set before LoadPlayerStats, whose callback can finish before
+                            // the Guide is seen as open; its new state then stands. SelectStorage_2
+                            // holds until the callback sets a new state.
                             nextState = MenuState.SelectStorage_2;
                             state = MenuState.WaitForGuideOpen;
+
+                            LoadPlayerStats();
                         }
                     } break;
 

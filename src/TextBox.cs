@@ -120,7 +120,6 @@ namespace Puzzwords
                 color = Color.Yellow;
                 position = Vector2.Lerp(new Vector2(0, 3), new Vector2(0, 50),
                     MathHelper.Clamp((((float)currentFrame - 96f) / 12f), 0f, 1f));
-                color = new Color(255, 0, 255);
                 position += offs;
                 MyDrawString(Font, praiseTxt, position, FontAlignment.Left, color);
             }

@@ -177,7 +177,7 @@ namespace Puzzwords
                     // Shifts a smaller token down by a fraction of the height gap so that mixed
                     // sizes share a rough baseline; a 30 px first token and a 20 px token give a
                     // 10 / 1.4 ≈ 7 px shift.
-                    Vector2 pos = (position - offset + new Vector2(processedWidth, (maxHeight - size.Y) / 1.4f));
+                    Vector2 pos = (position - offset + new Vector2(processedWidth, maxPastHeight + (maxHeight - size.Y) / 1.4f));
                     Vector2 cur = Vector2.Zero;
 
                     for (int j = 0; j < words.Length; j++)
@@ -192,9 +192,9 @@ namespace Puzzwords
                          * In that case, move the next word to fit on the next line..
                          */
 
-                        if (cur.X + width.X > this.width)
+                        if (processedWidth + cur.X + width.X > this.width)
                         {
-                            cur.X = 0;
+                            cur.X = -processedWidth;
                             cur.Y += width.Y;
                         }
 
@@ -224,12 +224,12 @@ namespace Puzzwords
                         cur.X += width.X;
                     }
 
-                    // The token's unwrapped width is added even when it wrapped, so the next token
-                    // starts after the full measured width.
-                    processedWidth += size.X;
+                    // The next token starts after this one: after its full measured width, or, when
+                    // it wrapped, after its last word on the row it wrapped to.
+                    processedWidth += (cur.Y > 0) ? cur.X : size.X;
 
                     // Set max height 
-                    maxPastHeight = cur.Y;
+                    maxPastHeight += cur.Y;
 
                     continue;
                 }

@@ -208,14 +208,17 @@ namespace Puzzwords
                 if (GetBlock(i, 0) == null)
                     availXList.Add(i);
             }
-            for (i = 0; i < count; i++)
+            for (i = 0; i < count && availXList.Count > 0; i++)
             {
-                // Random.Next(n) gives a value from 0 to n-1, so with availXList.Count - 1 the
-                // last free column is never picked. With one free column the bound is 0.
-                int index = Game1.Random.Next(availXList.Count - 1);
+                // Random.Next(n) gives a value from 0 to n-1, any free column. A column is full
+                // once its letters reach the floor or the first block below row 0; with no free
+                // column the rest are not dropped.
+                int index = Game1.Random.Next(availXList.Count);
                 int num = availXList[index];
 
                 dropCount[num] += 1;
+                if (dropCount[num] == MAX_PY || GetBlock(num, dropCount[num]) != null)
+                    availXList.Remove(num);
             }
 
             //do the drop
@@ -254,19 +257,21 @@ namespace Puzzwords
             List<int> availXList = new List<int>();
             int[] dropCount = new int[9];
 
-            // Columns are chosen the same way as in DoDropLetters, with the same rule about the
-            // random bound.
+            // Columns are chosen the same way as in DoDropLetters, with the same rules about the
+            // random bound and full columns.
             for (int i = 0; i < 9; i++)
             {
                 if (GetBlock(i, 0) == null)
                     availXList.Add(i);
             }
-            for(int i = 0; i < count; i++)
+            for(int i = 0; i < count && availXList.Count > 0; i++)
             {
-                int index = Game1.Random.Next(availXList.Count-1);
+                int index = Game1.Random.Next(availXList.Count);
                 int num = availXList[index];
 
                 dropCount[num] += 1;
+                if (dropCount[num] == MAX_PY || GetBlock(num, dropCount[num]) != null)
+                    availXList.Remove(num);
             }
 
             //do the drop

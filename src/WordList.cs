@@ -68,9 +68,9 @@ namespace Puzzwords
             Int32 count = Instance.Count;
             String tmpWord;
             // Starts in the middle with a step of half the count; for 1000 words pos and distance
-            // both start at 500.
-            float pos = count / 2;
-            float distance = count / 2;
+            // both start at 500, and for 1001 at 500.5, so the steps can still reach the last word.
+            float pos = count / 2f;
+            float distance = count / 2f;
             do
             {
                 tmpWord = Instance[(Int32)pos].text;
@@ -111,9 +111,9 @@ namespace Puzzwords
                     {
                         if (realWords.Length > 0)
                         {
-                            // The first base index is returned even when the matching form was
-                            // built from a later base in realWords.
-                            returnValue = realWords[0];
+                            // The index returned is that of the base the matching form was built
+                            // from.
+                            returnValue = realWords.First(r => GetSuffixes(new Int32[] { r }).Contains(word));
                             break;
                         }
                     }
@@ -191,6 +191,14 @@ namespace Puzzwords
         }
 
         /// <summary>
+        /// True for a word that ends in a vowel and Y, such as KEY, which takes a plain S.
+        /// </summary>
+        private static bool EndsWithVowelY(String word)
+        {
+            return word.EndsWith("Y") && "AEIOU".IndexOf(word[word.Length - 2]) != -1;
+        }
+
+        /// <summary>
         /// Builds every inflected form the base words' parts of speech allow, in upper case.
         /// </summary>
         public static String[] GetSuffixes(Int32[] realWords)
@@ -208,20 +216,20 @@ namespace Puzzwords
                     switch (i)
                     {
                         //NOUNS
-                        case 0: if (w.isNoun) { if (w.text.EndsWith("S") || w.text.EndsWith("X") || w.text.EndsWith("Z") || w.text.EndsWith("CH") || w.text.EndsWith("SH") || w.text.EndsWith("MAN") || w.text.EndsWith("Y")) { break; } else { sufType = "s"; rplStr = ""; break; } } else { break; }
+                        case 0: if (w.isNoun) { if (w.text.EndsWith("S") || w.text.EndsWith("X") || w.text.EndsWith("Z") || w.text.EndsWith("CH") || w.text.EndsWith("SH") || w.text.EndsWith("MAN") || (w.text.EndsWith("Y") && !EndsWithVowelY(w.text))) { break; } else { sufType = "s"; rplStr = ""; break; } } else { break; }
                         case 1: if (w.isNoun) { sufType = "ses"; rplStr = "s"; break; } else { break; }
                         case 2: if (w.isNoun) { sufType = "xes"; rplStr = "x"; break; } else { break; }
                         case 3: if (w.isNoun) { sufType = "zes"; rplStr = "z"; break; } else { break; }
                         case 4: if (w.isNoun) { sufType = "ches"; rplStr = "ch"; break; } else { break; }
                         case 5: if (w.isNoun) { sufType = "shes"; rplStr = "sh"; break; } else { break; }
                         case 6: if (w.isNoun) { sufType = "men"; rplStr = "man"; break; } else { break; }
-                        case 7: if (w.isNoun) { sufType = "ies"; rplStr = "y"; break; } else { break; }
+                        case 7: if (w.isNoun && !EndsWithVowelY(w.text)) { sufType = "ies"; rplStr = "y"; break; } else { break; }
 
                         //VERBS
-                        case 8: if (w.isVerb) { if (w.text.EndsWith("Y") || w.text.EndsWith("E") || w.text.EndsWith("X") || w.text.EndsWith("S")) { break; } else { sufType = "s"; rplStr = ""; break; } } else { break; }
-                        case 9: if (w.isVerb) { sufType = "ies"; rplStr = "y"; break; } else { break; }
+                        case 8: if (w.isVerb) { if ((w.text.EndsWith("Y") && !EndsWithVowelY(w.text)) || w.text.EndsWith("E") || w.text.EndsWith("X") || w.text.EndsWith("S")) { break; } else { sufType = "s"; rplStr = ""; break; } } else { break; }
+                        case 9: if (w.isVerb && !EndsWithVowelY(w.text)) { sufType = "ies"; rplStr = "y"; break; } else { break; }
                         case 10: if (w.isVerb) { sufType = "es"; rplStr = "e"; break; } else { break; }
-                        case 11: if (w.isVerb) { if (w.text.EndsWith("Y") || w.text.EndsWith("I") || w.text.EndsWith("E")) { break; } else { sufType = "es"; rplStr = ""; break; } } else { break; }
+                        case 11: if (w.isVerb) { if (w.text.EndsWith("S") || w.text.EndsWith("X") || w.text.EndsWith("Z") || w.text.EndsWith("CH") || w.text.EndsWith("SH") || w.text.EndsWith("O")) { sufType = "es"; rplStr = ""; break; } else { break; } } else { break; }
                         case 12: if (w.isVerb) { sufType = "ed"; rplStr = "e"; break; } else { break; }
                         case 13: if (w.isVerb) { if (w.text.EndsWith("E")) { break; } else { sufType = "ed"; rplStr = ""; break; } } else { break; }
                         case 14: if (w.isVerb) { sufType = "ing"; rplStr = "e"; break; } else { break; }

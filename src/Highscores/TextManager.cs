@@ -78,9 +78,8 @@ namespace Highscores {
                     int trim = (int)(text.Length * maxWidth / size.X);
                     trim = trim < 10 ? 10 : trim;
                     trim = trim > text.Length ? text.Length : trim;
-                    // Despite its name, IsAlpha returns true for anything that is not a letter.
-                    // This line moves past non-letters, then the next line moves past the letters
-                    // that follow.
+                    // This line moves to the end of the word the cut lands in, then the next line
+                    // moves past the spaces and marks that follow.
                     while (trim < text.Length && IsAlpha(text[trim])) { trim++; }
                     while (trim < text.Length && !IsAlpha(text[trim])) { trim++; }
                     lines.Add(text.Substring(0, trim));
@@ -103,7 +102,7 @@ namespace Highscores {
         }
 
         public static bool IsAlpha(char ch) {
-            return !(ch >= 'A' && ch <= 'Z' || ch >= 'a' && ch <= 'z');
+            return ch >= 'A' && ch <= 'Z' || ch >= 'a' && ch <= 'z';
         }
 
         public Text NewText(string text, Vector2 pos) {

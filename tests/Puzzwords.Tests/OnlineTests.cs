@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Highscores;
 using Microsoft.Xna.Framework;
@@ -90,9 +92,32 @@ namespace Puzzwords.Tests
             Assert.True(mine.CurrPiece.x < x);
             Assert.Equal(mine.CurrPiece.x, mineSeen.CurrPiece.x);
 
+            // A left turn of the rival's piece that a block beside it stops is turned back on
+            // the game's view of its board.
+            Until(() => rivalSeen.GameState == Puzzle.GameStates.Normal, 100, "the rival's board to play");
+            int blockId = Puzzle.GetID(rivalSeen.CurrPiece.px + 1, rivalSeen.CurrPiece.py);
+            rivalSeen.blocks[blockId] = new Block('Q');
+            rivalSeen.currInput.buttons[Input.LTRIGGER] = true;
+            TestGame.Frames(1);
+            Assert.Equal(Piece.Orientation.Up, rivalSeen.CurrPiece.orient);
+            rivalSeen.blocks[blockId] = null;
+
             // The rival drops its piece, and the game's view of the rival's board gets it.
             rival.HoldDown = true;
             Until(() => Board(rival.Race).Trim() != "" && Board(rivalSeen) == Board(rival.Race), 120, "the rival's piece on the game's view of its board");
+
+            // The rival quits, and its Quit comes every frame until it hears back: the game shows
+            // its menu once and answers with one QuitAck.
+            rival.HoldDown = false;
+            TestGame.Until(() => TestGame.MenuOf(mine) != null, 100, "the game's menu for the rival's quit", () => { SendPacket(rival.Session, PacketTypes.Quit); TestGame.Frames(1); });
+            Menu shown = TestGame.MenuOf(mine);
+            for (int i = 0; i < 5; i++)
+            {
+                SendPacket(rival.Session, PacketTypes.Quit);
+                TestGame.Frames(1);
+            }
+            Assert.Same(shown, TestGame.MenuOf(mine));
+            Assert.Equal(1, Received(rival.Session).Count(type => type == PacketTypes.QuitAck));
         }
 
         [Fact]
@@ -113,10 +138,20 @@ namespace Puzzwords.Tests
             TestGame.Until(() => TestGame.Game.scene.OfType<BigNetworkRaceManager>().Any(), 10, "the race to start");
             BigNetworkRace mine = (BigNetworkRace)Networking.Instance.networkSession.LocalGamers[0].Tag;
 
-            // The others report their scores; one of them reaches the target.
-            SendRaceData(third, 1);
-            SendRaceData(second, VersusRace.matchRules.winTarget);
-            TestGame.Until(() => TestGame.MenuOf(mine) is BigRaceOverMenu, 10, "the result screen");
+            // The others report their scores; one of them reaches the target. The game reads
+            // their times, written as the game writes them, under another regional format.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                SendRaceData(third, 1);
+                SendRaceData(second, VersusRace.matchRules.winTarget);
+                TestGame.Until(() => TestGame.MenuOf(mine) is BigRaceOverMenu, 10, "the result screen");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal("FINISH", TestGame.MenuOf(mine).text1);
             Assert.Equal("3RD PLACE", TestGame.MenuOf(mine).text2);
         }
@@ -305,10 +340,38 @@ namespace Puzzwords.Tests
             PacketWriter writer = new PacketWriter();
             writer.Write((int)PacketTypes.RaceData);
             writer.Write(true);
-            writer.Write(DateTime.Now.ToString());
+            // A time whose day can be read as no month.
+            writer.Write(new DateTime(2026, 12, 14, 15, 4, 37).ToString(CultureInfo.InvariantCulture));
             writer.Write(score);
             writer.Write(0);
             machine.LocalGamers[0].SendData(writer, SendDataOptions.ReliableInOrder);
+        }
+
+        /// <summary>
+        /// A packet of the type alone, as NetworkRaceManager writes Quit and QuitAck.
+        /// </summary>
+        static void SendPacket(NetworkSession machine, PacketTypes type)
+        {
+            PacketWriter writer = new PacketWriter();
+            writer.Write((int)type);
+            machine.LocalGamers[0].SendData(writer, SendDataOptions.ReliableInOrder);
+        }
+
+        /// <summary>
+        /// The types of the packets waiting for the machine from other machines.
+        /// </summary>
+        static List<PacketTypes> Received(NetworkSession machine)
+        {
+            List<PacketTypes> types = new List<PacketTypes>();
+            PacketReader reader = new PacketReader();
+            NetworkGamer sender;
+            while (machine.LocalGamers[0].IsDataAvailable)
+            {
+                machine.LocalGamers[0].ReceiveData(reader, out sender);
+                if (!sender.IsLocal)
+                    types.Add((PacketTypes)reader.ReadInt32());
+            }
+            return types;
         }
 
         /// <summary>

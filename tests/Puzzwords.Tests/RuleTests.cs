@@ -20,8 +20,18 @@ namespace Puzzwords.Tests
             Assert.Equal(WordList.WordIndex("SKY", false), WordList.WordIndex("SKIES", true));
             Assert.Equal(WordList.WordIndex("BAKE", false), WordList.WordIndex("BAKES", true));
             Assert.Equal(WordList.WordIndex("NICE", false), WordList.WordIndex("NICER", true));
-            // A word in -y takes no plain -s; a word that is only a noun takes no verb ending.
+            // The bisection reaches the last word of the list, whose length is odd.
+            int last = WordList.Instance.Count - 1;
+            Assert.Equal(last, WordList.WordIndex(WordList.Instance[last].text, false));
+            // A word in consonant and -y takes no plain -s, and one in vowel and -y no -ies, as a
+            // noun (BOY) and as a verb (PRAY); -es follows only a hissing sound or O.
             Assert.False(WordList.WordExist("SKYS", true));
+            Assert.True(WordList.WordExist("BOYS", true));
+            Assert.False(WordList.WordExist("BOIES", true));
+            Assert.True(WordList.WordExist("PRAYS", true));
+            Assert.False(WordList.WordExist("PRAIES", true));
+            Assert.False(WordList.WordExist("HITES", true));
+            // A word that is only a noun takes no verb ending.
             Assert.True(WordList.WordExist("ZOOS", true));
             Assert.False(WordList.WordExist("ZOOED", true));
             Assert.False(WordList.WordExist("QXZ", true));
@@ -91,6 +101,21 @@ namespace Puzzwords.Tests
                 Assert.Equal(px == 1 || px == 7, game.GetBlock(px, 12) != null);
                 Assert.Equal(px == 1 || px == 7, game.GetBlock(px, 13) != null);
             }
+
+            // A bomb waiting on the board goes off with the small bomb that lands: both score,
+            // three N here and the waiting bomb with three N in the corner.
+            Array.Clear(game.blocks);
+            TestGame.Set(game, "levelScore", 0);
+            TestGame.Place(game, 1, 13, "CAT");
+            SinglePlayerGame.Drop(game, "NNS");
+            SinglePlayerGame.WaitForNextPiece(game);
+            Assert.True(game.CurrPiece.isBomb);
+            NRows(game, 2, 6);
+            TestGame.Place(game, 0, 12, "NN");
+            TestGame.Place(game, 0, 13, "1N");
+            SinglePlayerGame.Drop(game, "");
+            SinglePlayerGame.WaitForNextPiece(game);
+            Assert.Equal(86 + 24 + 3 + 4, game.Score);
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
@@ -124,6 +126,17 @@ namespace Puzzwords.Tests
             Assert.Contains("noun : feline mammal usually having thick soft fur and no ability to roar", definition.text);
             Assert.Contains("2 : an informal term for a youth or man", definition.text);
             Assert.Contains("verb : beat with a cat-o'-nine-tails", definition.text);
+
+            // A line whose first token wraps onto a second row, then a tag, then a token that
+            // goes on along that row, is two rows high, and three when that token wraps too.
+            float word = definition.MeasureLine("WW ").X;
+            TextField field = new TextField(0, 0, 1000, (int)(word * 2.5f), FontAlignment.Left);
+            TestGame.Game.SpriteBatch.Begin();
+            float twoRows = field.RenderLine("WW WW WW<size><1>WW", Vector2.Zero);
+            float threeRows = field.RenderLine("WW WW WW<size><1>WW WW", Vector2.Zero);
+            TestGame.Game.SpriteBatch.End();
+            Assert.Equal(field.lineSpace * 2, twoRows);
+            Assert.Equal(field.lineSpace * 3, threeRows);
         }
 
         [Fact]
@@ -145,20 +158,27 @@ namespace Puzzwords.Tests
             TestGame.Frames(30);
             Assert.True(game.CurrPiece.y > y, "the game does not go on after resume");
 
+            // A restart ends the definition lookup of the game it replaces.
             game.Score = 50;
+            Thread lookup = Puzzle.backgroundThread;
             TestGame.Pad1.Press(Pad.Start);
             SinglePlayerGame.Choose(game, "- R e s t a r t -");
             Assert.Equal(Puzzle.GameStates.GetReady, game.GameState);
             Assert.Equal(0, game.Score);
             Assert.Null(TestGame.MenuOf(game));
+            Assert.False(lookup.IsAlive);
+            Assert.True(Puzzle.backgroundThread.IsAlive);
             SinglePlayerGame.WaitForNextPiece(game);
 
+            // Game over dims the board; the retried game is drawn undimmed.
             SinglePlayerGame.FillToTheTop(game);
             Menu gameOver = TestGame.MenuOf(game);
             Assert.Equal("GAME OVER", gameOver.text1 + " " + gameOver.text2);
+            Assert.NotEqual(Vector4.One, game.colorTransform.multiplier);
             SinglePlayerGame.Choose(game, "- R e t r y -");
             Assert.Equal(Puzzle.GameStates.GetReady, game.GameState);
             Assert.All(game.blocks, block => Assert.Null(block));
+            Assert.Equal(Vector4.One, game.colorTransform.multiplier);
             SinglePlayerGame.WaitForNextPiece(game);
 
             SinglePlayerGame.FillToTheTop(game);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
@@ -182,6 +183,21 @@ namespace Puzzwords.Tests
                 Assert.DoesNotContain(sent, c => c == '1' || c == '2');
 
                 TestGame.Until(() => Blocks(cpu).Any(b => b.Letter == 'Q' || b.Letter == 'Z'), 900, "the letters to drop onto the CPU's board");
+
+                // Letters drop only where a column has room above its blocks: the one free top
+                // cell takes one letter and the block under it stays; with none free, none drop.
+                MethodInfo dropLetters = typeof(VersusRace).GetMethod("DoDropLetters", BindingFlags.Instance | BindingFlags.NonPublic);
+                Array.Clear(cpu.blocks);
+                TestGame.Place(cpu, 1, 0, "QQQQQQQQ");
+                TestGame.Place(cpu, 0, 1, "Z");
+                cpu.DropLetters.AddRange("AB");
+                dropLetters.Invoke(cpu, null);
+                Assert.Equal('A', cpu.GetBlock(0, 0).Letter);
+                Assert.Equal('Z', cpu.GetBlock(0, 1).Letter);
+                cpu.DropLetters.Clear();
+                cpu.DropLetters.Add('C');
+                dropLetters.Invoke(cpu, null);
+                Assert.Equal(10, Blocks(cpu).Count());
             }
             finally
             {
