@@ -148,7 +148,7 @@ namespace Puzzwords
                     finally
                     {
                         if (reader != null)
-                            ((IDisposable)reader).Dispose();
+                            reader.Dispose();
                     }
                 }
             }

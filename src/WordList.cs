@@ -42,7 +42,7 @@ namespace Puzzwords
             finally
             {
                 if (file != null)
-                    ((IDisposable)file).Dispose();
+                    file.Dispose();
             }
         }
 
@@ -135,7 +135,7 @@ namespace Puzzwords
         public static Int32[] StripSuffix(String word)
         {
             List<String> stripped = new List<String>();
-            List<Int32> wordIndexs = new List<Int32>();
+            List<Int32> wordIndexes = new List<Int32>();
             word = word.ToLower();
             // Rule numbers 0 to 19 line up one to one with those in GetSuffixes: 0-7 nouns, 8-15
             // verbs, 16-19 adjectives.
@@ -180,14 +180,14 @@ namespace Puzzwords
             {
                 // Base words are looked up without suffix handling, so only one level of ending is
                 // stripped.
-                Int32 num = WordIndex(s, false);
-                if (num != -1)
+                Int32 wordIndex = WordIndex(s, false);
+                if (wordIndex != -1)
                 {
-                    wordIndexs.Add(num);
+                    wordIndexes.Add(wordIndex);
                 }
             }
 
-            return wordIndexs.ToArray();
+            return wordIndexes.ToArray();
         }
 
         /// <summary>
@@ -338,7 +338,7 @@ namespace Puzzwords
                 finally
                 {
                     if (buffFile != null)
-                        ((IDisposable)buffFile).Dispose();
+                        buffFile.Dispose();
                 }
             }
         }
