@@ -56,8 +56,7 @@ namespace Puzzwords
 
 			// Fills up to ten entries starting at scorePos. Unused slots stay null, and the
 			// returned count is used to decide whether a next page exists.
-			int found = this.hsc_.GetHighscores(highscores, this.scoreFilter, scorePos);
-			moreScores = found;
+			moreScores = this.hsc_.GetHighscores(highscores, this.scoreFilter, scorePos);
 			string localPlayerName = HighscoreComponent.NameFromPlayer(Players.Instance[0].input.playerIndex);
 
 			for (int i = 0; i < highscores.Length; ++i)

@@ -241,8 +241,7 @@ namespace Puzzwords
                     // is read as the value.
                     if (tokens[i] == "") { continue; } // This case checks for an empty string encapsulated in tags i.e. <size> </size>
 
-                    string attr = attrToken;
-                    switch (attr)
+                    switch (attrToken)
                     {
                         case "color":
                             try
@@ -321,10 +320,9 @@ namespace Puzzwords
                 {
                     if (tokens[i] == "") { continue; }
 
-                    string attr = attrToken;
                     // Only size changes the measured width; color tags are consumed and ignored
                     // here.
-                    switch (attr)
+                    switch (attrToken)
                     {
                         case "size":
                             try
