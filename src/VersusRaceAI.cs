@@ -38,32 +38,32 @@ namespace Puzzwords
         }
         public void AI_Think()
         {
-            switch ((int)difficulty)
+            switch (difficulty)
             {
-                case (int)AISetting.Easy:
-                    targetPX = Game1.Random.Next(9);
+                case AISetting.Easy:
+                    targetPX = Game1.Random.Next(MAX_PX);
                     break;
-                case (int)AISetting.Normal:
-                    targetPX = Game1.Random.Next(9);
+                case AISetting.Normal:
+                    targetPX = Game1.Random.Next(MAX_PX);
                     // Normal redraws once when column 4 is picked, making the middle column less
                     // likely than the others.
                     if (targetPX == 4)
-                        targetPX = Game1.Random.Next(9);
+                        targetPX = Game1.Random.Next(MAX_PX);
                     break;
-                case (int)AISetting.Hard:
+                case AISetting.Hard:
                     {
                         int best = -2;
                         // Hard picks a random column one time in ten. If that column is 4, it
                         // falls through to the full search instead.
                         if (Game1.Random.Next(10) == 0)
                         {
-                            targetPX = Game1.Random.Next(9);
+                            targetPX = Game1.Random.Next(MAX_PX);
                             if (targetPX != 4) return;
                         }
 
                         // Columns 0 to 8 are each scored by CheckMaxPY. The highest wins, and on a
                         // tie the leftmost column is kept.
-                        for (int i = 0; i < 9; i++)
+                        for (int i = 0; i < MAX_PX; i++)
                         {
                             int newVal = CheckMaxPY(i);
                             if (newVal > best)
@@ -92,7 +92,7 @@ namespace Puzzwords
                     AIKeys.buttons[Input.RIGHT] = true;
                 else
                 {
-                    if (currPiece.py > 5 && (int)difficulty == (int)AISetting.Easy)
+                    if (currPiece.py > 5 && difficulty == AISetting.Easy)
                         AIKeys.buttons[Input.DOWN] = true;
                     if (currPiece.py > 2 && difficulty == AISetting.Normal)
                         AIKeys.buttons[Input.DOWN] = true;

@@ -87,9 +87,9 @@ namespace Puzzwords
             int totalScore = 0;
             // The grid scan covers 9 columns and rows 0 to 13; unlike the darkening loop it does
             // not scan rows -2 and -1.
-            for (int x = 0; x < 9; x++)
+            for (int x = 0; x < MAX_PX; x++)
             {
-                for (int y = 0; y < 14; y++)
+                for (int y = 0; y < MAX_PY; y++)
                 {
                     int id = Puzzle.GetID(x, y);
                     if (blocks[id] != null)
