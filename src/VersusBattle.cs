@@ -102,14 +102,14 @@ namespace Puzzwords
                         menu.text1 = "YOU";
                         if (winner) menu.text2 = "WIN!";
                         else menu.text2 = "LOSE";
-                        ((Menu)menu).Add(new MenuItem("- R e m a t c h -", delegate
+                        menu.Add(new MenuItem("- R e m a t c h -", delegate
                         {
                             rematch = true;
-                        }, (Menu)menu));
-                        ((Menu)menu).Add(new MenuItem("- Q u i t -", delegate
+                        }, menu));
+                        menu.Add(new MenuItem("- Q u i t -", delegate
                         {
                             this.EndGame();
-                        }, (Menu)menu));
+                        }, menu));
                         menus.Clear();
                         
                         menus.Add(menu);
@@ -194,15 +194,13 @@ namespace Puzzwords
             int count = DropLetters.Count;
 
             int i;
-            int ii;
-            int x = 0;
             int y = 0;
             // One slot per board column; there are 9 columns.
-            int[] dropCount = new int[9];
+            int[] dropCount = new int[MAX_PX];
 
             //do the math
             List<int> availXList = new List<int>();
-            for (i = 0; i < 9; i++)
+            for (i = 0; i < MAX_PX; i++)
             {
                 // Only columns whose top cell is empty can take letters.
                 if (GetBlock(i, 0) == null)
@@ -214,32 +212,31 @@ namespace Puzzwords
                 // once its letters reach the floor or the first block below row 0; with no free
                 // column the rest are not dropped.
                 int index = Game1.Random.Next(availXList.Count);
-                int num = availXList[index];
+                int column = availXList[index];
 
-                dropCount[num] += 1;
-                if (dropCount[num] == MAX_PY || GetBlock(num, dropCount[num]) != null)
-                    availXList.Remove(num);
+                dropCount[column] += 1;
+                if (dropCount[column] == MAX_PY || GetBlock(column, dropCount[column]) != null)
+                    availXList.Remove(column);
             }
 
             //do the drop
-            int index2 = 0;
+            int letterIndex = 0;
             // Fills each column from row 0 downward in the order the letters were queued, so
-            // index2 walks DropLetters in step.
-            for (int count1 = 0; count1 < dropCount.Length; count1++)
+            // letterIndex walks DropLetters in step.
+            for (int col = 0; col < dropCount.Length; col++)
             {
-                for (i = 0; i < dropCount[count1]; i++)
+                for (i = 0; i < dropCount[col]; i++)
                 {
-                    Block block = new Block(DropLetters[index2]);
-                    index2++;
-                    SetBlock(count1, y, block);
+                    Block block = new Block(DropLetters[letterIndex]);
+                    letterIndex++;
+                    SetBlock(col, y, block);
                     block.parent = this;
-                    int depth = GetDepth(block);
+                    GetDepth(block);
                     // Blank letters get a life of 2.
                     if (block.Letter == ' ') block.life = 2;
                     y++;
                 }
                 y = 0;
-                x++;
             }
             // Putting the board into BlocksRemoved lets the new blocks fall under the normal
             // gravity step.
@@ -255,11 +252,11 @@ namespace Puzzwords
 
             //do the math
             List<int> availXList = new List<int>();
-            int[] dropCount = new int[9];
+            int[] dropCount = new int[MAX_PX];
 
             // Columns are chosen the same way as in DoDropLetters, with the same rules about the
             // random bound and full columns.
-            for (int i = 0; i < 9; i++)
+            for (int i = 0; i < MAX_PX; i++)
             {
                 if (GetBlock(i, 0) == null)
                     availXList.Add(i);
@@ -267,20 +264,20 @@ namespace Puzzwords
             for(int i = 0; i < count && availXList.Count > 0; i++)
             {
                 int index = Game1.Random.Next(availXList.Count);
-                int num = availXList[index];
+                int column = availXList[index];
 
-                dropCount[num] += 1;
-                if (dropCount[num] == MAX_PY || GetBlock(num, dropCount[num]) != null)
-                    availXList.Remove(num);
+                dropCount[column] += 1;
+                if (dropCount[column] == MAX_PY || GetBlock(column, dropCount[column]) != null)
+                    availXList.Remove(column);
             }
 
             //do the drop
-            for (int count1 = 0; count1 < dropCount.Length; count1++)
+            for (int col = 0; col < dropCount.Length; col++)
             {
-                for (int i = 0; i < dropCount[count1]; i++)
+                for (int i = 0; i < dropCount[col]; i++)
                 {
                     Block block = new Block(' ');
-                    SetBlock(count1, y, block);
+                    SetBlock(col, y, block);
                     int depth = GetDepth(block);
                     base.addChildAt(block, depth);
                     block.colorTransform = ct;
@@ -299,9 +296,9 @@ namespace Puzzwords
             int y = 13;
 
             //do the math
-            int[] dropCount = new int[9];
+            int[] dropCount = new int[MAX_PX];
 
-            for (int i = 0; i < 9; i++)
+            for (int i = 0; i < MAX_PX; i++)
             {
                 // Every column gets the same count, so each queued perma adds one whole bottom row
                 // across the board.
@@ -317,7 +314,7 @@ namespace Puzzwords
                     {
                         // Scanning upward from row -1 moves each block up one cell before the next
                         // is read, so nothing is overwritten. This runs once per perma row.
-                        for (y = -1; y < 14; y++)
+                        for (y = -1; y < MAX_PY; y++)
                         {
                             Block block = GetBlock(x, y);
                             if (block != null)
@@ -348,12 +345,11 @@ namespace Puzzwords
 
         protected override int CheckForWords()
         {
-            int count = 0;
-            int ll = this.Level;
+            int totalScore = 0;
 
-            for (int x = 0; x < 9; x++)
+            for (int x = 0; x < MAX_PX; x++)
             {
-                for (int y = 0; y < 14; y++)
+                for (int y = 0; y < MAX_PY; y++)
                 {
                     // Every cell is checked as a possible word start, so one word can be found
                     // from more than one cell if CheckForWord allows it.
@@ -391,13 +387,13 @@ namespace Puzzwords
                             // Saved for PostComboCheck, which adds extra attack blocks for long
                             // words.
                             comboWords.Add(word);
-                            count += wScore;
+                            totalScore += wScore;
                         }
                     }
                 }
             }
-            comboScore += count;
-            return count;
+            comboScore += totalScore;
+            return totalScore;
         }
 
         protected override void PostComboCheck()
@@ -477,7 +473,7 @@ namespace Puzzwords
                     // after that the menu opens once.
                     if (gameOverTimer >= -2)
                     {
-                        for (int x = 0; x < 9; x++)
+                        for (int x = 0; x < MAX_PX; x++)
                         {
                             Block block = this.GetBlock(x, gameOverTimer);
                             if (block != null)
