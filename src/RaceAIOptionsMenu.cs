@@ -141,7 +141,7 @@ namespace Puzzwords
             base.Render(offs);
         }
 
-        void ex()
+        void GoBack()
         {
             back_Func();
         }

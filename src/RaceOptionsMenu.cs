@@ -24,7 +24,7 @@ namespace Puzzwords
 		/// </summary>
 		private void GetSpecialWord(IAsyncResult result)
 		{
-			string endString = "";
+			string invalidChars = "";
 			string myString = Guide.EndShowKeyboardInput(result);
 			if (myString != null)
 			{
@@ -37,11 +37,11 @@ namespace Puzzwords
 					if (!Char.IsLetter(c) || !Game1.ArialFont.Characters.Contains(c))
 					{
 						valid = false;
-						endString += c;
+						invalidChars += c;
 					}
 				if (!valid)
 				{
-					Game1.Instance.errorPopup = "Invalid character(s):\n" + endString;
+					Game1.Instance.errorPopup = "Invalid character(s):\n" + invalidChars;
 					return;
 				}
 				// Length is checked only after the characters pass, so "AB1" reports the bad
