@@ -27,7 +27,7 @@ namespace Puzzwords
         protected int currDelay;
         protected int fallDelay;
         protected int rumbleTimer;
-        protected int addPieceDelay = 6;
+        protected int addPieceDelay = ADD_PIECE_DELAY;
         protected int frame;
         public bool gamePaused;
         protected int FALLSPEED = 18;
@@ -224,7 +224,7 @@ namespace Puzzwords
 			        // queues another one.
 			        lookupDef = false;
 
-			        string _temp = "";
+			        string defText = "";
 
 			        s.Start();
 			        string[] words = null;
@@ -235,10 +235,10 @@ namespace Puzzwords
 
 				        foreach (string word in words)
 				        {
-					        _temp += "<color><FFFF00><size><0.9>" + word + "\n";
+					        defText += "<color><FFFF00><size><0.9>" + word + "\n";
 				        }
 
-				        lock (definition) definition.SetText(_temp);
+				        lock (definition) definition.SetText(defText);
 			        }
 
 			        s.Stop();
@@ -329,7 +329,7 @@ namespace Puzzwords
     		
 		    for (int j = -2; j < MAX_PY; j++)
 		    {
-			    for (int i = 0; i < 9; i++)
+			    for (int i = 0; i < MAX_PX; i++)
 			    {
 				    Block block = GetBlock(i, j);
 				    if (block != null && block.isBomb)
@@ -515,10 +515,10 @@ namespace Puzzwords
 			    if (iceCounter <= 0)
 			    {
 				    int arrPos = Game1.Random.Next(3);
-				    int chbPos = Game1.Random.Next(iceLetters.Length);
+				    int letterPos = Game1.Random.Next(iceLetters.Length);
 
 				    nextPiece.blocks[arrPos].life = 2;
-				    nextPiece.blocks[arrPos].Letter = iceLetters[chbPos];
+				    nextPiece.blocks[arrPos].Letter = iceLetters[letterPos];
 
 				    iceCounter = iceInterval;
 			    }
@@ -658,10 +658,9 @@ namespace Puzzwords
 		    int i, j;
 		    int wordScore;
 
-		    int l = Level;
-		    for (i = 0; i < 9; i++)
+		    for (i = 0; i < MAX_PX; i++)
 		    {
-			    for (j = 0; j < 14; j++)
+			    for (j = 0; j < MAX_PY; j++)
 			    {
 				    ID = Puzzle.GetID(i, j);
 				    if (blocks[ID] == null) continue;
@@ -1027,8 +1026,6 @@ namespace Puzzwords
 	    {
 		    foreach (Block block in delBlocks)
 		    {
-                int px = block.px;
-
 			    // Blocks with life above 2 lose one life and stay on the grid. Only blocks at life
 			    // 2 or less are removed.
 			    if (block.life > 2)
@@ -1056,7 +1053,7 @@ namespace Puzzwords
 		    // count the empty cells under them.
 		    for (j = Puzzle.MAX_PY - 1; j >= 0; j--)
 		    {
-			    for (i = 0; i < 9; i++)
+			    for (i = 0; i < MAX_PX; i++)
 			    {
 				    //get # of spaces
 				    spaces = 0;
@@ -1109,7 +1106,7 @@ namespace Puzzwords
 		    //fall
 		    for (j = -2; j < Puzzle.MAX_PY; j++)
 		    {
-			    for (i = 0; i < 9; i++)
+			    for (i = 0; i < MAX_PX; i++)
 			    {
 				    block = GetBlock(i, j);
 				    // Rows are scanned top to bottom, so a block moved down could be met again in
@@ -1154,7 +1151,7 @@ namespace Puzzwords
 		    }
 
 		    //reset gravity flag
-		    for (i = 0; i < 9; i++) {
+		    for (i = 0; i < MAX_PX; i++) {
 			    for (j = -2; j < Puzzle.MAX_PY; j++) {
 				    block = GetBlock(i, j);
 
@@ -1381,7 +1378,7 @@ namespace Puzzwords
                         for (int i = -1; i < 2; i++)
                         {
                             int maxPY = CheckMaxPY(i + currPiece.px);
-                            if ((float)currPiece.bottomY > (float)maxPY * Puzzle.BLOCKSIZE)
+                            if (currPiece.bottomY > maxPY * Puzzle.BLOCKSIZE)
                             {
 
                                 canSpin = false;
@@ -1508,7 +1505,7 @@ namespace Puzzwords
         protected virtual void StateProcess()
         {
 
-            switch ((Puzzle.GameStates)gameState)
+            switch (gameState)
             {
                 case GameStates.LevelReady:
                 case GameStates.Leveling:
@@ -1534,7 +1531,7 @@ namespace Puzzwords
                     // the game-over menu appears.
                     if (gameOverTimer >= -2)
                     {
-                        for (int i = 0; i < 9; i++)
+                        for (int i = 0; i < MAX_PX; i++)
                         {
                             Block b = GetBlock(i, gameOverTimer);
                             if (b != null) b.colorTransform = c;
@@ -1798,18 +1795,18 @@ namespace Puzzwords
                 // do not pile up from frame to frame.
                 Position = startPosition;
 
-                int maxX = 15;
-                int minX = 0;
-                int rumY;
+                int maxRumble = 15;
+                int minRumble = 0;
+                int rumble;
 
                 // The shake size scales with the time left over 35 frames. rumbleTimer 20 gives
                 // Lerp(0, 15, 0.571), which is 8, so the offset falls in [-8, 7]. At 0 the offset
                 // is 0, because Random.Next(0) returns 0.
-                rumY = (int)MathHelper.Lerp(minX, maxX, (float)rumbleTimer / 35f);
-                x += Game1.Random.Next(rumY * 2) - rumY;
+                rumble = (int)MathHelper.Lerp(minRumble, maxRumble, rumbleTimer / 35f);
+                x += Game1.Random.Next(rumble * 2) - rumble;
 
-                rumY = (int)MathHelper.Clamp(MathHelper.Lerp(minX, maxX, (float)rumbleTimer / 35f), 0, 999);
-                y += Game1.Random.Next(rumY * 2) - rumY;
+                rumble = (int)MathHelper.Clamp(MathHelper.Lerp(minRumble, maxRumble, rumbleTimer / 35f), 0, 999);
+                y += Game1.Random.Next(rumble * 2) - rumble;
 
 
                 rumbleTimer--;
@@ -1927,9 +1924,9 @@ namespace Puzzwords
 
 		    if (visible) //draw bounds
 		    {
-			    for (int i = 0; i < 9; i++)
+			    for (int i = 0; i < MAX_PX; i++)
 			    {
-				    for (int j = -2; j < 14; j++)
+				    for (int j = -2; j < MAX_PY; j++)
 				    {
 					    Block block = GetBlock(i, j);
 					    if (block != null) block.Render(Position);
