@@ -141,16 +141,16 @@ namespace Puzzwords
             int sc = comboScore;
             base.Explode(block);
             //find out how many blocks we have bombed
-            for (int x = 0; x < 9; x++)
+            for (int x = 0; x < MAX_PX; x++)
             {
-                for (int y = 0; y < 14; y++)
+                for (int y = 0; y < MAX_PY; y++)
                 {
-                    Block blok = GetBlock(x, y);
-                    if (blok != null)
+                    Block checkBlock = GetBlock(x, y);
+                    if (checkBlock != null)
                     {
                         // Counts every block marked exploded except the bomb itself. Blocks still
                         // marked from an earlier explosion in the same pass are counted again.
-                        if (blok.exploded && block != blok)
+                        if (checkBlock.exploded && block != checkBlock)
                         {
                             bombedBlocks++;
                         }
@@ -163,12 +163,11 @@ namespace Puzzwords
 
         protected override int CheckForWords()
         {
-            int count = 0;
-            int ll = this.Level;
+            int totalScore = 0;
 
-            for (int x = 0; x < 9; x++)
+            for (int x = 0; x < MAX_PX; x++)
             {
-                for (int y = 0; y < 14; y++)
+                for (int y = 0; y < MAX_PY; y++)
                 {
                     int index = Puzzle.GetID(x, y);
                     if (blocks[index] != null)
@@ -202,13 +201,13 @@ namespace Puzzwords
                                 bestWord = word;
                             }
                             comboWords.Add(word);
-                            count += wScore;
+                            totalScore += wScore;
                         }
                     }
                 }
             }
-            comboScore += count;
-            return count;
+            comboScore += totalScore;
+            return totalScore;
         }
 
         protected override void PostComboCheck()
@@ -392,30 +391,30 @@ namespace Puzzwords
             }
         }
         
-        public override void AddMenu(MenuType menu)
+        public override void AddMenu(MenuType mType)
         {
-            switch (menu)
+            switch (mType)
             {
                 case MenuType.LevelUp:
-                    LevelUpMenu menu2 = new LevelUpMenu(player);
+                    LevelUpMenu levelUpMenu = new LevelUpMenu(player);
                     int timeBonus = 0;
                     if (Seconds < 45) { timeBonus++; }
                     if (Seconds < 90) { timeBonus++; }
-                    menu2.x = 175f;
-                    menu2.y = 200f;
-                    menu2.text1 = "LEVEL";
-                    menu2.text2 = "CLEARED!";
-                    menu2.back_Func = delegate
+                    levelUpMenu.x = 175f;
+                    levelUpMenu.y = 200f;
+                    levelUpMenu.text1 = "LEVEL";
+                    levelUpMenu.text2 = "CLEARED!";
+                    levelUpMenu.back_Func = delegate
                     {
                         PauseGame(false);
                         menus.Clear();
                     };
-                    menu2.txt1 = timeBonus;
-                    menu2.txt2 = (int)pieceReward;
-                    menu2.txt3 = goldBombs;
-                    menu2.txt4 = pieceDrops;
+                    levelUpMenu.timeBonus = timeBonus;
+                    levelUpMenu.scoreBonus = (int)pieceReward;
+                    levelUpMenu.goldBombs = goldBombs;
+                    levelUpMenu.piecesUsed = pieceDrops;
                     menus.Clear();
-                    menus.Add(menu2);
+                    menus.Add(levelUpMenu);
                     break;
                 case MenuType.OutOfPieces:
                     Menu outOfPieces = new GameOverMenu(this);
@@ -423,29 +422,27 @@ namespace Puzzwords
                     outOfPieces.y = 75.0f;
                     outOfPieces.text1 = "OUT OF";
                     outOfPieces.text2 = "PIECES";
-                    ((Menu)outOfPieces).Add(new MenuItem("- R e t r y -", delegate
+                    outOfPieces.Add(new MenuItem("- R e t r y -", delegate
                     {
                         this.RestartGame();
-                    }, (Menu)outOfPieces));
-                    ((Menu)outOfPieces).Add(new MenuItem("- Q u i t -", delegate
+                    }, outOfPieces));
+                    outOfPieces.Add(new MenuItem("- Q u i t -", delegate
                     {
                         this.EndGame();
-                    }, (Menu)outOfPieces));
+                    }, outOfPieces));
                     menus.Clear();
-                    menus.Add(((Menu)outOfPieces));
+                    menus.Add(outOfPieces);
 
                     ColorTransform cTransform = new ColorTransform(new Vector4(0.35f, 0.35f, 0.35f, 1f), Vector4.Zero);
                     foreach (MovieClip clip in currPiece)
                     {
                         clip.colorTransform = cTransform;
                     }
-                    // Here x walks the rows from -2 to 13 and y the 9 columns, which is why
-                    // GetBlock(y, x) has its arguments swapped.
-                    for (int x = -2; x < 14; x++)
+                    for (int y = -2; y < MAX_PY; y++)
                     {
-                        for (int y = 0; y < 9; y++)
+                        for (int x = 0; x < MAX_PX; x++)
                         {
-                            Block block = this.GetBlock(y, x);
+                            Block block = this.GetBlock(x, y);
                             if (block != null)
                             {
                                 block.colorTransform = cTransform;
@@ -456,7 +453,7 @@ namespace Puzzwords
                     colorTransform = cTransform;
                     break;
                 default:
-                    base.AddMenu(menu);
+                    base.AddMenu(mType);
                     break;
             }
         }

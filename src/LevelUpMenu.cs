@@ -21,15 +21,15 @@ namespace Puzzwords
             font = Game1.ArialFont;
             bigFont = Game1.BigArialFont;
 
-            // Next(4) returns 0 to 3, which covers every index of the four tips.
-            tipIdx = Game1.Random.Next(4);
+            // Next(tips.Length) returns 0 to 3, which covers every index of the four tips.
+            tipIdx = Game1.Random.Next(tips.Length);
         }
 
         int tipIdx;
-        public int txt1;
-        public int txt2;
-        public int txt3;
-        public int txt4;
+        public int timeBonus;
+        public int scoreBonus;
+        public int goldBombs;
+        public int piecesUsed;
 
         static string[] tips = new string[]
         {
@@ -73,31 +73,31 @@ namespace Puzzwords
             SpriteBatch.DrawString(bigFont, "CLEARED!", new Vector2(45, 100) + offs, Color.White, 0, Vector2.Zero, new Vector2(1, 1), SpriteEffects.None, 0.1f);
 
             MovieClip.MyDrawString(font, "Time Bonus:", new Vector2(70, 200) + offs, FontAlignment.Left, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
-            MovieClip.MyDrawString(font, txt1.ToString(), new Vector2(260, 200) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
+            MovieClip.MyDrawString(font, timeBonus.ToString(), new Vector2(260, 200) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
 
             MovieClip.MyDrawString(font, "Score Bonuses:", new Vector2(59, 225) + offs, FontAlignment.Left, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
-            MovieClip.MyDrawString(font, txt2.ToString(), new Vector2(260, 225) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
+            MovieClip.MyDrawString(font, scoreBonus.ToString(), new Vector2(260, 225) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
 
             MovieClip.MyDrawString(font, "Gold/Bombs:", new Vector2(69, 275) + offs, FontAlignment.Left, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
-            MovieClip.MyDrawString(font, txt3.ToString(), new Vector2(260, 275) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
+            MovieClip.MyDrawString(font, goldBombs.ToString(), new Vector2(260, 275) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
 
             MovieClip.MyDrawString(font, "Pieces Used:", new Vector2(67, 300) + offs, FontAlignment.Left, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
-            MovieClip.MyDrawString(font, txt4.ToString(), new Vector2(260, 300) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
+            MovieClip.MyDrawString(font, piecesUsed.ToString(), new Vector2(260, 300) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
 
             MovieClip.MyDrawString(font, "Net Performance:", new Vector2(52, 325) + offs, FontAlignment.Left, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
             Color cl = Color.White;
             // Net is the three bonuses minus pieces used. For example, 300 + 150 + 50 - 400 = 100
             // draws green, a negative total draws red, and zero stays white.
-            if (txt1 + txt2 + txt3 - txt4 > 0)
+            if (timeBonus + scoreBonus + goldBombs - piecesUsed > 0)
             {
                 cl = new Color(0,255,0);
             }
-            if (txt1 + txt2 + txt3 - txt4 < 0)
+            if (timeBonus + scoreBonus + goldBombs - piecesUsed < 0)
             {
                 cl = Color.Red;
             }
 
-            MovieClip.MyDrawString(font, (txt1 + txt2 + txt3 - txt4).ToString(), new Vector2(260, 325) + offs, FontAlignment.CenterWidth, cl, new Vector2(0.9f, 1f), Vector2.One * 2);
+            MovieClip.MyDrawString(font, (timeBonus + scoreBonus + goldBombs - piecesUsed).ToString(), new Vector2(260, 325) + offs, FontAlignment.CenterWidth, cl, new Vector2(0.9f, 1f), Vector2.One * 2);
 
             MovieClip.MyDrawString(font, tips[tipIdx], new Vector2(170, 425) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.8f, 0.9f), Vector2.One * 2);
 

@@ -131,8 +131,8 @@ namespace Puzzwords.Tests
 
             // FOX scores 39 (over 24: one piece), and a quick level two more.
             LevelUpMenu levelUp = (LevelUpMenu)TestGame.MenuOf(game);
-            Assert.Equal(2, levelUp.txt1);
-            Assert.Equal(1, levelUp.txt2);
+            Assert.Equal(2, levelUp.timeBonus);
+            Assert.Equal(1, levelUp.scoreBonus);
             TestGame.Pad1.Press(Pad.A);
             SinglePlayerGame.WaitForNextPiece(game);
             Assert.Equal(2, TestGame.Get<int>(game, "currLevel"));
