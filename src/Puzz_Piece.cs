@@ -183,7 +183,7 @@ namespace Puzzwords
         {
             get
             {
-                return 36;
+                return Puzzle.BLOCKSIZE;
             }
         }
 
@@ -212,7 +212,7 @@ namespace Puzzwords
         /* Initialize the piece manager by setting the amount of blocks allowed in a piece and
          * initialize each block.
          */
-        public Piece(Puzzle ownr)
+        public Piece(Puzzle owner)
         {
 
             // Make a number of blocks to spin and create
@@ -436,27 +436,21 @@ namespace Puzzwords
             return currLetters[l];
         }
 
-        public void AddBomb(string Char)
+        public void AddBomb(string bombType)
         {
             // A bomb piece uses only block 2; blocks 0 and 1 are blanked and hidden.
             blocks[0].visible = false;
             blocks[1].visible = false;
             blocks[0].Letter = ' ';
             blocks[1].Letter = ' ';
-            blocks[2].Init(Char[0]);
+            blocks[2].Init(bombType[0]);
         }
 
         /* Create a new block with a random letter
          */
         public Block SpawnBlock()
         {
-            Block b = null;
-
-            char c;
-            c = RandomLetter();
-            b = new Block(c);
-
-            return b;
+            return new Block(RandomLetter());
         }
 
         /* Copy the appropriate members from one piece to the next.
@@ -490,9 +484,9 @@ namespace Puzzwords
             }
             // temp is a scratch block used only for the three-way rotation of letter data.
             Block temp = new Block();
-            // orient == 0 is Up, so the forward direction applies to Up and Right and reverses for
+            // The forward direction applies to Up and Right and reverses for
             // Down and Left to match what the player sees.
-            if (orient == Orientation.Right || orient == 0)
+            if (orient == Orientation.Right || orient == Orientation.Up)
             {
                 // Animation (arc to side)
                 spinAnim = new PieceAnim(this, PieceAnim.AnimState.CycleF);
@@ -530,7 +524,7 @@ namespace Puzzwords
             {
                 (puzz as NetworkRace).prevInput.buttons[Input.B] = true;
             }
-            if (orient == Orientation.Right || orient == 0)
+            if (orient == Orientation.Right || orient == Orientation.Up)
             {
                 // Animation (arc to side)
                 spinAnim = new PieceAnim(this, PieceAnim.AnimState.CycleB);

@@ -103,8 +103,8 @@ namespace Puzzwords
                     foreach (MovieClip m in currPiece)
                         m.colorTransform = darkenColorTransform;
                     // Rows start at -2 so blocks above the visible field are darkened as well.
-                    for (int y = -2; y < 14; y++)
-                        for (int x = 0; x < 9; x++)
+                    for (int y = -2; y < MAX_PY; y++)
+                        for (int x = 0; x < MAX_PX; x++)
                         {
                             Block t = GetBlock(x, y);
                             if (t != null)
