@@ -31,7 +31,7 @@ namespace Puzzwords
 
         public int BLOCKSIZE
         {
-            get { return 36; }
+            get { return Puzzle.BLOCKSIZE; }
         }
 
         public int life = 1; //How many normal pushes will dissipate block
@@ -209,8 +209,7 @@ namespace Puzzwords
                 Sound.Play(Sounds.GoldDebris);
                 for (int i = 0; i < 6; i++)
                 {
-                    GoldDebris s = new GoldDebris(i, this.Position + new Vector2(4f, 4f));
-                    parent.addChild(s);
+                    parent.addChild(new GoldDebris(i, this.Position + new Vector2(4f, 4f)));
                 }
                 this.visible = false;
             }

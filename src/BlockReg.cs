@@ -67,20 +67,20 @@ namespace Puzzwords
             int vy = (int)position.Y;
 
             Color color;
-            int num = 0;
-            int num2 = 0;
+            int textOffsetX = 0;
+            int textOffsetY = 0;
 
             Effect effect = Game1.Instance.tintEffect;
 
             if (updateFrame == 1)
             {
                 color = new Color(64, 32, 0);
-                Vector4 y = new Vector4(0.2f, 0.2f, 0f, 0f);
+                Vector4 minOffsetColor = new Vector4(0.2f, 0.2f, 0f, 0f);
                 Vector4 maxOffsetColor = new Vector4(0f, 0f, -0.25f, 0f);
                 // Cosine over goldFrame / 15 goes from 0 to 1, a full pulse every about 94
                 // goldFrame steps.
                 float lerpOffset = (((float)Math.Cos(goldFrame / 15f) + 1f) / 2f);
-                tintOffset = Vector4.Lerp(y, maxOffsetColor, lerpOffset);
+                tintOffset = Vector4.Lerp(minOffsetColor, maxOffsetColor, lerpOffset);
             }
             else
             {
@@ -109,20 +109,21 @@ namespace Puzzwords
             Game1.Instance.SpriteBatch.End();
             Game1.Instance.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
-            // num and num2 are always zero; the text sits at fixed points inside the tile.
-            Vector2 origina = new Vector2((float)(num + vx), (float)(num2 + vy)) + LetterOrigin;
-            Vector2 stringSize2 = BlockFont.MeasureString(Letter.ToString());
+            // textOffsetX and textOffsetY are always zero; the text sits at fixed points inside the
+            // tile.
+            Vector2 textPos = new Vector2((float)(textOffsetX + vx), (float)(textOffsetY + vy)) + LetterOrigin;
+            Vector2 textSize = BlockFont.MeasureString(Letter.ToString());
             if (Game1.bigLetters)
             {
                 // Big letters are lifted one pixel to stay inside the tile.
-                origina.Y -= 1;
+                textPos.Y -= 1;
             }
             // Letter is centred horizontally about LetterOrigin.X.
-            Game1.Instance.SpriteBatch.DrawString(BlockFont, Letter.ToString(), new Vector2(origina.X - stringSize2.X / 2f, origina.Y), color);
+            Game1.Instance.SpriteBatch.DrawString(BlockFont, Letter.ToString(), new Vector2(textPos.X - textSize.X / 2f, textPos.Y), color);
 
-            origina = new Vector2((float)(num + vx), (float)(num2 + vy)) + ValueOrigin;
-            stringSize2 = ValueFont.MeasureString(value.ToString());
-            sb.DrawString(ValueFont, value.ToString(), new Vector2(origina.X - stringSize2.X / 2f, origina.Y), color);
+            textPos = new Vector2((float)(textOffsetX + vx), (float)(textOffsetY + vy)) + ValueOrigin;
+            textSize = ValueFont.MeasureString(value.ToString());
+            sb.DrawString(ValueFont, value.ToString(), new Vector2(textPos.X - textSize.X / 2f, textPos.Y), color);
         }
     }
 
@@ -193,8 +194,8 @@ namespace Puzzwords
             int vy = (int)position.Y;
             
             Color color = Color.Black;
-            int num = 0;
-            int num2 = 0;
+            int textOffsetX = 0;
+            int textOffsetY = 0;
             
             Effect effect = Game1.Instance.tintEffect;
 
@@ -254,18 +255,18 @@ namespace Puzzwords
             // floating over a smaller tile.
             if (scale == Vector2.One)
             {
-                Vector2 origina = new Vector2((float)(num + vx), (float)(num2 + vy)) + LetterOrigin;
-                Vector2 stringSize2 = BlockFont.MeasureString(Letter.ToString());
+                Vector2 textPos = new Vector2((float)(textOffsetX + vx), (float)(textOffsetY + vy)) + LetterOrigin;
+                Vector2 textSize = BlockFont.MeasureString(Letter.ToString());
                 if (Game1.bigLetters)
                 {
-                    origina.Y -= 1;
+                    textPos.Y -= 1;
                 }
                 // The text is dimmed by the tile's colour multiplier, matching the tinted tile.
-                Game1.Instance.SpriteBatch.DrawString(BlockFont, Letter.ToString(), new Vector2(origina.X - stringSize2.X / 2f, origina.Y), new Color(color.ToVector4() * parent.colorTransform.multiplier));
+                Game1.Instance.SpriteBatch.DrawString(BlockFont, Letter.ToString(), new Vector2(textPos.X - textSize.X / 2f, textPos.Y), new Color(color.ToVector4() * parent.colorTransform.multiplier));
                 
-                origina = new Vector2((float)(num + vx), (float)(num2 + vy)) + ValueOrigin;
-                stringSize2 = ValueFont.MeasureString(value.ToString());
-                sb.DrawString(ValueFont, value.ToString(), new Vector2(origina.X - stringSize2.X / 2f, origina.Y), new Color(color.ToVector4() * parent.colorTransform.multiplier));
+                textPos = new Vector2((float)(textOffsetX + vx), (float)(textOffsetY + vy)) + ValueOrigin;
+                textSize = ValueFont.MeasureString(value.ToString());
+                sb.DrawString(ValueFont, value.ToString(), new Vector2(textPos.X - textSize.X / 2f, textPos.Y), new Color(color.ToVector4() * parent.colorTransform.multiplier));
             }
         }
     }

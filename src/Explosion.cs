@@ -40,12 +40,12 @@ namespace Puzzwords
 			}
 			else if( currentFrame < 16 )
 			{
-				Vector4 start = new Vector4(1,1,1, 1);
-				Vector4 start2 = new Vector4(0.5f, 0.5f, 0.5f, 0);
-				Vector4 end = new Vector4(1, 0.25f, 0.25f, 1);
-				Vector4 end2 = new Vector4(0, 0,0,0);
-				mult = Vector4.Lerp( start, end, ((float)currentFrame-2) / 14 );
-				offs = Vector4.Lerp( start2, end2, ((float)currentFrame-2) / 14 );
+				Vector4 startMult = new Vector4(1,1,1, 1);
+				Vector4 startOffs = new Vector4(0.5f, 0.5f, 0.5f, 0);
+				Vector4 endMult = new Vector4(1, 0.25f, 0.25f, 1);
+				Vector4 endOffs = new Vector4(0, 0,0,0);
+				mult = Vector4.Lerp( startMult, endMult, ((float)currentFrame-2) / 14 );
+				offs = Vector4.Lerp( startOffs, endOffs, ((float)currentFrame-2) / 14 );
 			}
 			// Turns 10 degrees each frame, about 160 degrees over the 16 frames.
 			this.rotation = MathHelper.ToRadians((float)(currentFrame*10));
@@ -90,8 +90,8 @@ namespace Puzzwords
 				float end = 0.15f;
 				// From frame 3, the scale goes from 1.10 down to 0.15 at frame 16; frame 9.5 gives
 				// about 0.63.
-				float test = MathHelper.Lerp( start, end, ((float)this.currentFrame - 3) / 13 );
-				this.scale = new Vector2( test, test );
+				float lerped = MathHelper.Lerp( start, end, ((float)this.currentFrame - 3) / 13 );
+				this.scale = new Vector2( lerped, lerped );
 			}
 			base.Update();
 		}

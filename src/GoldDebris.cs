@@ -32,14 +32,14 @@ namespace Puzzwords
             Position = position;
             // Random.Next(30) - 15 lies between -15 and 14; zero is replaced by 1 because it is
             // the divisor below.
-            float updateFrame = Game1.Random.Next(30) - 15;
-            if (updateFrame == 0f)
+            float spinDivisor = Game1.Random.Next(30) - 15;
+            if (spinDivisor == 0f)
             {
-                updateFrame = 1f;
+                spinDivisor = 1f;
             }
             // Spin per frame is pi over that value, so the smallest sizes spin fastest, e.g. 1
             // gives about 3.14 and 14 gives about 0.22.
-            rotspeed = 3.14f / updateFrame;
+            rotspeed = 3.14f / spinDivisor;
             vx = Game1.Random.Next(30) - 15;
             // Starts upward at 0 to 24 px per frame; the gravity below pulls it back.
             vy = -Game1.Random.Next(25);
