@@ -38,28 +38,28 @@ namespace Puzzwords
         {
             SpriteBatch sb = Game1.Instance.SpriteBatch;
 
-            Color ca = Color.White;
-            Color cb = Color.White;
+            Color gradientTint = Color.White;
+            Color checkerTint = Color.White;
             // Index 1 to 9 picks a gradient tint and checker tint; any other value uses the dark
             // default.
             switch (index)
             {
-                case 1: ca = new Color(177, 226, 170); cb = new Color(000, 000, 255, 80); break;
-                case 2: ca = new Color(123, 176, 202); cb = new Color(000, 000, 255, 80); break;
-                case 3: ca = new Color(177, 109, 161); cb = new Color(000, 162, 255, 80); break;
-                case 4: ca = new Color(218, 157, 169); cb = new Color(255, 000, 255, 80); break;
-                case 5: ca = new Color(123, 176, 202); cb = new Color(000, 000, 255, 80); break;
-                case 6: ca = new Color(163, 155, 195); cb = new Color(255, 000, 255, 80); break;
-                case 7: ca = new Color(118, 124, 063); cb = new Color(255, 000, 000, 80); break;
-                case 8: ca = new Color(000, 125, 202); cb = new Color(102, 000, 000, 80); break;
-                case 9: ca = new Color(177, 089, 098); cb = new Color(032, 000, 000, 80); break;
-                default: ca = new Color(075, 089, 086); cb = new Color(000, 000, 000, 80); break;
+                case 1: gradientTint = new Color(177, 226, 170); checkerTint = new Color(000, 000, 255, 80); break;
+                case 2: gradientTint = new Color(123, 176, 202); checkerTint = new Color(000, 000, 255, 80); break;
+                case 3: gradientTint = new Color(177, 109, 161); checkerTint = new Color(000, 162, 255, 80); break;
+                case 4: gradientTint = new Color(218, 157, 169); checkerTint = new Color(255, 000, 255, 80); break;
+                case 5: gradientTint = new Color(123, 176, 202); checkerTint = new Color(000, 000, 255, 80); break;
+                case 6: gradientTint = new Color(163, 155, 195); checkerTint = new Color(255, 000, 255, 80); break;
+                case 7: gradientTint = new Color(118, 124, 063); checkerTint = new Color(255, 000, 000, 80); break;
+                case 8: gradientTint = new Color(000, 125, 202); checkerTint = new Color(102, 000, 000, 80); break;
+                case 9: gradientTint = new Color(177, 089, 098); checkerTint = new Color(032, 000, 000, 80); break;
+                default: gradientTint = new Color(075, 089, 086); checkerTint = new Color(000, 000, 000, 80); break;
             }
 
-            sb.Draw(gradient, Vector2.Zero, ca);
+            sb.Draw(gradient, Vector2.Zero, gradientTint);
             // At frame 200 the checkers sit at (-50, -50); when scrolling is off the frame stays
             // where it stopped.
-            sb.Draw(checkers, new Vector2(((float)frame / MAXFRAME * -100f), ((float)frame / MAXFRAME * -100f)), cb);
+            sb.Draw(checkers, new Vector2(((float)frame / MAXFRAME * -100f), ((float)frame / MAXFRAME * -100f)), checkerTint);
             Game1.Instance.SpriteBatch.Draw(overlay, Vector2.Zero, Color.White);
         }
     }

@@ -396,15 +396,15 @@ namespace Puzzwords
 		/// fade-out marks the clip for deletion, which RemoveDeleted then carries out.
 		/// </summary>
 		private void ProcessFades(MovieClip list) {
-			foreach (MovieClip route in list) {
-				if (route.fadeOut || route.fadeIn) {
-					if (route.fadeIn && route.fadeTimer.TotalSeconds > 1.25)
-						route.fadeIn = false;
-					if (route.fadeOut && route.fadeTimer.TotalSeconds > 1.25) {
-						route.delete = true;
-						route.fadeOut = false;
+			foreach (MovieClip clip in list) {
+				if (clip.fadeOut || clip.fadeIn) {
+					if (clip.fadeIn && clip.fadeTimer.TotalSeconds > 1.25)
+						clip.fadeIn = false;
+					if (clip.fadeOut && clip.fadeTimer.TotalSeconds > 1.25) {
+						clip.delete = true;
+						clip.fadeOut = false;
 					}
-					route.fadeTimer += TimeSpan.FromSeconds(1.0 / 30);
+					clip.fadeTimer += TimeSpan.FromSeconds(1.0 / 30);
 				}
 			}
 
@@ -412,8 +412,8 @@ namespace Puzzwords
 		private void DrawFades(MovieClip list) {
 			float ease, alpha;
 			Vector2 offs;
-			foreach (MovieClip route in list) {
-				if (route.fadeOut || route.fadeIn) {
+			foreach (MovieClip clip in list) {
+				if (clip.fadeOut || clip.fadeIn) {
 					// The caller's batch is ended so the clip can be drawn into rtarg by itself;
 					// the batch is begun again on the back buffer before the next clip.
 					spriteBatch.End();
@@ -421,9 +421,9 @@ namespace Puzzwords
 					Instance.GraphicsDevice.Clear(Color.Transparent);
 
 					spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
-					route.Render(Vector2.Zero);
-					route.Render(Vector2.Zero);
-					route.Render(Vector2.Zero);
+					clip.Render(Vector2.Zero);
+					clip.Render(Vector2.Zero);
+					clip.Render(Vector2.Zero);
 					spriteBatch.End();
 					Instance.GraphicsDevice.SetRenderTarget(null);
 					spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
@@ -431,13 +431,13 @@ namespace Puzzwords
 					// Alpha and ease reach their limit at 1 s, so for the last 0.25 s of a fade
 					// the clip stays still. Ease is squared: at 0.5 s the clip has moved 0.25 ×
 					// 720 = 180 px.
-					alpha = MathHelper.Clamp((float)route.fadeTimer.TotalSeconds, 0, 1);
-					ease = MathHelper.Clamp((float)route.fadeTimer.TotalSeconds, 0, 1);
+					alpha = MathHelper.Clamp((float)clip.fadeTimer.TotalSeconds, 0, 1);
+					ease = MathHelper.Clamp((float)clip.fadeTimer.TotalSeconds, 0, 1);
 					ease *= ease;
 					offs = Vector2.Zero + new Vector2(0, 720) * ease;
 					// A fade-in slides down from 720 px above the screen to rest; a fade-out
 					// slides from rest down off the bottom, fading towards half opacity.
-					if (route.fadeIn) {
+					if (clip.fadeIn) {
 						offs = new Vector2(0, -720) + new Vector2(0, 720) * ease;
 						spriteBatch.Draw(rtarg, offs, Color.Lerp(new Color(1, 1, 1, 0.5f), Color.White, alpha));
 					}
@@ -446,7 +446,7 @@ namespace Puzzwords
 
 				}
 				else {
-					route.Render(Vector2.Zero);
+					clip.Render(Vector2.Zero);
 				}
 			}
 		}

@@ -54,25 +54,21 @@ namespace Puzzwords
 			if (currentFrame > 100) {
 				// Goes from 1 at frame 100 down to 0 at frame 175, then is squared; at frame 137.5
 				// the title is 0.25 × 720 = 180 px above its final place.
-				float point = -(currentFrame-100) / 75f;
-				point++;
-				point *= point;
-				Vector2 titleOffset = Vector2.Zero + new Vector2(0, -720) * point;
+				float ease = -(currentFrame-100) / 75f;
+				ease++;
+				ease *= ease;
+				Vector2 titleOffset = Vector2.Zero + new Vector2(0, -720) * ease;
 				SpriteBatch.Draw( Menu.TitleScreen, titleOffset, Color.White );
 			} else if(currentFrame < 30) {
-				Color color = Color.Black;
-				Color color2 = Color.Transparent;
-				Color blackCover = Color.Lerp(color, color2, (float)currentFrame / 30);
+				Color blackCover = Color.Lerp(Color.Black, Color.Transparent, (float)currentFrame / 30);
 				SpriteBatch.Draw( logoBMP, new Vector2( 323, 267 ), Color.White );
 				SpriteBatch.Draw( WhitePixel, new Rectangle( 0, 0, 1280, 720 ), blackCover );
 			} else if (currentFrame <= 70) {
 				SpriteBatch.Draw( logoBMP, new Vector2( 323, 267 ), Color.White );
 			} else if (currentFrame > 70) {
-				Color color3 = Color.White;
-				Color color4 = new Color(0.1f, 0.1f, 1, 0);
 				// Goes from white at frame 70 to a transparent blue by frame 100; the title is
 				// drawn after that.
-				Color whiteFlash = Color.Lerp(color3, color4, ((float)currentFrame - 70) / 30);
+				Color whiteFlash = Color.Lerp(Color.White, new Color(0.1f, 0.1f, 1, 0), ((float)currentFrame - 70) / 30);
 				SpriteBatch.Draw( logoBMP, new Vector2( 323, 267 ), whiteFlash);
 			}
         }

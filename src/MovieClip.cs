@@ -53,12 +53,12 @@ namespace Puzzwords
         /// </summary>
         public bool Ended { get { if (currentFrame == MaxFrame && stopped) return true; else return false; } }
         public Vector2 Position { get { return new Vector2(x, y); } set { x = value.X; y = value.Y; } }
-        public void addChild(MovieClip obj) { obj.parent = this; this.Add(obj); }
-        public void removeChild(MovieClip obj) { obj.parent = null; this.Remove(obj); }
+        public void addChild(MovieClip child) { child.parent = this; this.Add(child); }
+        public void removeChild(MovieClip child) { child.parent = null; this.Remove(child); }
         /// <summary>
         /// Unlike addChild, this does not set the child's parent.
         /// </summary>
-        public void addChildAt(MovieClip obj, int pos){this.Insert(pos, obj);}
+        public void addChildAt(MovieClip child, int pos){this.Insert(pos, child);}
         public void gotoAndPlay(int frame) { currentFrame = frame; play(); }
         public void gotoAndStop(int frame) { currentFrame = frame; }
         public virtual void stop() { stopped = true; }

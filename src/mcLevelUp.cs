@@ -68,7 +68,7 @@ namespace Puzzwords {
             {
                 Color start = Color.Yellow; // 255, 255, 0
                 Color end = new Color(255, 255, 0, 0);
-                float amt = MathHelper.Clamp((float)(currentFrame - 32f) / 12f, 0f, 1f);
+                float amt = MathHelper.Clamp((currentFrame - 32f) / 12f, 0f, 1f);
                 color = Color.Lerp(start, end, amt);
             }
 
