@@ -85,33 +85,33 @@ namespace Puzzwords
             MovieClip.MyDrawString(font, piecesUsed.ToString(), new Vector2(260, 300) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
 
             MovieClip.MyDrawString(font, "Net Performance:", new Vector2(52, 325) + offs, FontAlignment.Left, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
-            Color cl = Color.White;
+            Color netColor = Color.White;
             // Net is the three bonuses minus pieces used. For example, 300 + 150 + 50 - 400 = 100
             // draws green, a negative total draws red, and zero stays white.
             if (timeBonus + scoreBonus + goldBombs - piecesUsed > 0)
             {
-                cl = new Color(0,255,0);
+                netColor = new Color(0,255,0);
             }
             if (timeBonus + scoreBonus + goldBombs - piecesUsed < 0)
             {
-                cl = Color.Red;
+                netColor = Color.Red;
             }
 
-            MovieClip.MyDrawString(font, (timeBonus + scoreBonus + goldBombs - piecesUsed).ToString(), new Vector2(260, 325) + offs, FontAlignment.CenterWidth, cl, new Vector2(0.9f, 1f), Vector2.One * 2);
+            MovieClip.MyDrawString(font, (timeBonus + scoreBonus + goldBombs - piecesUsed).ToString(), new Vector2(260, 325) + offs, FontAlignment.CenterWidth, netColor, new Vector2(0.9f, 1f), Vector2.One * 2);
 
             MovieClip.MyDrawString(font, tips[tipIdx], new Vector2(170, 425) + offs, FontAlignment.CenterWidth, Color.White, new Vector2(0.8f, 0.9f), Vector2.One * 2);
 
-            Color c1 = new Color(0.5f, 0.5f, 0.75f, 1.0f);
+            Color dimColor = new Color(0.5f, 0.5f, 0.75f, 1.0f);
             Color c;
             // Fades toward white over frames 0 to 14 and back over frames 15 to 30. At frame 30
-            // the lerp amount is 15/15 = 1, which gives c1 exactly.
+            // the lerp amount is 15/15 = 1, which gives dimColor exactly.
             if (flashFrame < 15)
             {
-                c = Color.Lerp(c1, Color.White, flashFrame / 15.0f);
+                c = Color.Lerp(dimColor, Color.White, flashFrame / 15.0f);
             }
             else
             {
-                c = Color.Lerp(Color.White, c1, (flashFrame - 15) / 15.0f);
+                c = Color.Lerp(Color.White, dimColor, (flashFrame - 15) / 15.0f);
             }
 
             MovieClip.MyDrawString(font, "- C o n t i n u e -", new Vector2(100, 375) + offs, FontAlignment.Left, c, new Vector2(0.9f, 1f), Vector2.One * 2);

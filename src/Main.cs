@@ -164,8 +164,8 @@ namespace Puzzwords
             {
                 if (genFrame <= 560)
                 {
-                    Vector2 fukkOff = Vector2.Lerp(new Vector2(520, 135), new Vector2(520, 70), MathHelper.Clamp((float)(genFrame - 550) / 10f, 0, 1));
-                    MyDrawString(bigFont, "HOW TO PLAY", fukkOff, FontAlignment.Left, Color.White, new Vector2(0.7f, 0.8f), Vector2.One * 2);
+                    Vector2 titlePos = Vector2.Lerp(new Vector2(520, 135), new Vector2(520, 70), MathHelper.Clamp((float)(genFrame - 550) / 10f, 0, 1));
+                    MyDrawString(bigFont, "HOW TO PLAY", titlePos, FontAlignment.Left, Color.White, new Vector2(0.7f, 0.8f), Vector2.One * 2);
                 }
                 return;
             }
@@ -304,8 +304,7 @@ namespace Puzzwords
                     Vector2 offset = Vector2.Zero;
                     // Frame index into the easing table 2.5, 7.5, 15, 25, then the full 36-pixel
                     // row.
-                    int dum = subFrm + i - 1;
-                    switch (dum)
+                    switch (subFrm + i - 1)
                     {
                         case -1: case 0:
                             offset = new Vector2(0, 2.5f);
@@ -429,8 +428,8 @@ namespace Puzzwords
             {
                 Block block = new Block('P');
                 // Title slides down from y 70 to 135 over the first 10 frames.
-                Vector2 tt = Vector2.Lerp(new Vector2(520, 70), new Vector2(520, 135), MathHelper.Clamp(currentFrame / 10f, 0, 1));
-                MyDrawString(bigFont, "HOW TO PLAY", tt, FontAlignment.Left, Color.White, new Vector2(0.7f, 0.8f), Vector2.One * 2);
+                Vector2 titlePos = Vector2.Lerp(new Vector2(520, 70), new Vector2(520, 135), MathHelper.Clamp(currentFrame / 10f, 0, 1));
+                MyDrawString(bigFont, "HOW TO PLAY", titlePos, FontAlignment.Left, Color.White, new Vector2(0.7f, 0.8f), Vector2.One * 2);
                 if (currentFrame >= 20)
                 {
                     MyDrawString(font, "Drop the blocks to spell words!", new Vector2(515, 192), FontAlignment.Left, Color.White, new Vector2(0.9f, 1f), Vector2.One * 2);
@@ -458,9 +457,9 @@ namespace Puzzwords
                         }
                         // A and K drop one row after the column clears, using the same easing
                         // table as part 3.
-                        int dum = currentFrame - 185;
+                        int subFrm = currentFrame - 185;
                         Vector2 offset = Vector2.Zero;
-                        switch (dum + i - 1)
+                        switch (subFrm + i - 1)
                         {
                             case -1: case 0:
                                 offset = new Vector2(0, 2.5f);

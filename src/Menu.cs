@@ -193,16 +193,16 @@ namespace Puzzwords
                     }
                     else
                     {
-                        Color c2 = new Color(.5f, .5f, .75f);
+                        Color dimColor = new Color(.5f, .5f, .75f);
                         // Over a 30-frame cycle, the selected item's color moves toward white in
                         // the first 15 frames and back to the blue-grey in the next 15.
                         if (flashFrame < 15)
                         {
-                            MI.Render(Position + offs + pos, Color.Lerp(c2, Color.White, (float)flashFrame / 15f));
+                            MI.Render(Position + offs + pos, Color.Lerp(dimColor, Color.White, (float)flashFrame / 15f));
                         }
                         else
                         {
-                            MI.Render(Position + offs + pos, Color.Lerp(Color.White, c2, (float)(flashFrame - 15) / 15f));
+                            MI.Render(Position + offs + pos, Color.Lerp(Color.White, dimColor, (float)(flashFrame - 15) / 15f));
                         }
                     }
                 }

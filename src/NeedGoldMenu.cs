@@ -17,8 +17,7 @@ namespace Puzzwords
 				Game1.Instance.menus.Add(new MainMenu());
 			};
 			// The Return item reuses back_Func, so pressing it and pressing back behave the same.
-			MenuItem temp = new MenuItem(new Vector2(640, 450), "- Return -", back_Func, this, FontAlignment.CenterWidth);
-			base.Add(temp);
+			base.Add(new MenuItem(new Vector2(640, 450), "- Return -", back_Func, this, FontAlignment.CenterWidth));
 		}
 
 		public override void Render(Vector2 offs)

@@ -41,15 +41,12 @@ namespace Puzzwords
         {
             int fullmark = 10;
             TimeSpan fullTime = TimeSpan.FromSeconds(1);
-            TimeSpan oneTime = TimeSpan.FromSeconds(0.25);
+            TimeSpan minTime = TimeSpan.FromSeconds(0.25);
 
             float damagePercentage = (float)damage / (float)fullmark > 1 ? 1 : (float)damage / (float)fullmark;
             float minPercentage = Math.Abs(damagePercentage - 1);
 
-            TimeSpan result = TimeSpan.FromSeconds((damagePercentage * fullTime.TotalSeconds) + (minPercentage * oneTime.TotalSeconds));
-
-
-            jiggleTimer = result;
+            jiggleTimer = TimeSpan.FromSeconds((damagePercentage * fullTime.TotalSeconds) + (minPercentage * minTime.TotalSeconds));
             jiggledamage = damage;
         }
 
@@ -60,7 +57,7 @@ namespace Puzzwords
                 int fullmark = 10;
                 // Heavier damage moves the rumble to the first motor and lighter damage to the
                 // second, each at up to 0.75.
-                float damagePercentage = (float)jiggledamage / fullmark > 1 ? 1 : (float)jiggledamage / fullmark;
+                float damagePercentage = jiggledamage / fullmark > 1 ? 1 : jiggledamage / fullmark;
                 float minPercentage = Math.Abs(damagePercentage - 1);
 
                 GamePad.SetVibration(input.playerIndex, 0.75f * damagePercentage, 0.75f * minPercentage);

@@ -47,9 +47,7 @@ namespace Puzzwords
 
         public static Cue GetCue(Sounds sound)
         {
-            Cue cue = null;
-            cue = soundbank.GetCue(cueNames[(Int32)sound]);
-            return cue;
+            return soundbank.GetCue(cueNames[(Int32)sound]);
         }
 
         /// <summary>

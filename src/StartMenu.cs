@@ -281,8 +281,8 @@ namespace Puzzwords
             // so a later pad in the same loop replaces an earlier one.
             for (int i = 0; i < 4; ++i)
             {
-                GamePadState state = GamePad.GetState((PlayerIndex)i);
-                GamePadButtons buttons = state.Buttons;
+                GamePadState padState = GamePad.GetState((PlayerIndex)i);
+                GamePadButtons buttons = padState.Buttons;
 
                 if (buttons.A == ButtonState.Pressed ||
                     GamePad.GetState((PlayerIndex)i).Buttons.Start == ButtonState.Pressed)
