@@ -17,12 +17,12 @@ namespace Puzzwords
 		private Texture2D downArrow;
 		private Texture2D upArrow;
 
-		public FindServerMenu(NetworkSession session, AvailableNetworkSessionCollection av2)
+		public FindServerMenu(NetworkSession session, AvailableNetworkSessionCollection foundSessions)
 		{
 			downArrow = Game1.Instance.Content.Load<Texture2D>("graphics/ui_arrow_down");
 			upArrow = Game1.Instance.Content.Load<Texture2D>("graphics/ui_arrow_up");
 			Position = new Vector2(640, 265);
-			availableSessions = av2;
+			availableSessions = foundSessions;
 			text1 = "FIND SESSIONS";
 			menuWrapping = false;
 			networkSession = session;
@@ -45,13 +45,12 @@ namespace Puzzwords
 				{
 					Networking.Instance.JoinSession(availableSessions[selectedIndex], onFail);
 				};
-			    for(int i = 0; i < (int) availableSessions.Count; i++)
+			    for(int i = 0; i < availableSessions.Count; i++)
                 {
 				    AvailableNetworkSession availableSession = availableSessions[i];
 				    Vector2 pos = new Vector2(400, 330 + i * 30);
 				    string text = availableSession.HostGamertag;
-				    MenuItem temp = new MenuItem(pos, text, join, this, FontAlignment.Left);
-				    base.Add(temp);
+				    base.Add(new MenuItem(pos, text, join, this, FontAlignment.Left));
 			    }
             }
         }
@@ -130,7 +129,7 @@ namespace Puzzwords
 			}
 			if(availableSessions != null)
 			{
-			    for(int i = 0; i < (int) availableSessions.Count; i++)
+			    for(int i = 0; i < availableSessions.Count; i++)
                 {
 				    AvailableNetworkSession availableSession = availableSessions[i];
 				    // Each session's figures go on its row, wherever the list has scrolled it.
@@ -138,11 +137,11 @@ namespace Puzzwords
 				    if(!row.visible) continue;
 
 				    // Session property 2 holds the win condition; a missing value counts as 0.
-				    VersusRace.WinCondition WIN = (VersusRace.WinCondition) (availableSession.SessionProperties[2] ?? 0);
+				    VersusRace.WinCondition winCondition = (VersusRace.WinCondition) (availableSession.SessionProperties[(int)PROPERTIES.WIN_CONDITION] ?? 0);
 				    // Capacity is current players plus open public slots, e.g. 2 present and 2
 				    // open shows "2/4".
 				    MyDrawString(font, availableSession.CurrentGamerCount + "/" + (availableSession.OpenPublicGamerSlots + availableSession.CurrentGamerCount), new Vector2(700, row.y), FontAlignment.Right, Color.White);
-				    MyDrawString(font, WIN.ToString(), new Vector2(750, row.y), FontAlignment.Left, Color.White);
+				    MyDrawString(font, winCondition.ToString(), new Vector2(750, row.y), FontAlignment.Left, Color.White);
 			    }
             }
 			base.Render(offs);

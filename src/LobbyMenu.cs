@@ -157,7 +157,7 @@ namespace Puzzwords
 					// With fewer than 6 players the whole list fits on screen, so there is nothing
 					// to scroll.
 					if (NetworkSession.AllGamers.Count < 6) firstVisible = 0;
-					firstVisible = (int)MathHelper.Clamp(firstVisible, 0, NetworkSession.AllGamers.Count - 6);
+					firstVisible = MathHelper.Clamp(firstVisible, 0, NetworkSession.AllGamers.Count - 6);
 				}
 				else
 				{

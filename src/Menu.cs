@@ -125,7 +125,7 @@ namespace Puzzwords
                         }
                         else
                         {
-                            selectedIndex = (int)MathHelper.Clamp(selectedIndex + 1, 0, this.Count - 1);
+                            selectedIndex = MathHelper.Clamp(selectedIndex + 1, 0, this.Count - 1);
                         }
                     }
                     //up

@@ -12,7 +12,7 @@ namespace Puzzwords
 	public class NetworkMenu : Menu
 	{
 		private IAsyncResult asyncResult;
-		private EXEC_FUNC competeFunc;
+		private EXEC_FUNC completeFunc;
 		public string errorMessage;
 
 
@@ -84,13 +84,13 @@ namespace Puzzwords
 			Position = new Vector2(640, 285);
 			NetworkSessionProperties searchProperties = new NetworkSessionProperties();
 			// Quick Join searches only for sessions whose property 1 equals 1.
-			searchProperties[1] = 1;
+			searchProperties[(int)PROPERTIES.GAME_TYPE] = (int)GAMETYPE.RACE;
 			MenuItem temp = new MenuItem("- Q u i c k   J o i n -", () =>
 			{
-				// Starts the search asynchronously; Update calls competeFunc once the result
+				// Starts the search asynchronously; Update calls completeFunc once the result
 				// completes.
-				asyncResult = NetworkSession.BeginFind(Networking.sessionType, 1, searchProperties, (AsyncCallback) null, (object) null);
-				competeFunc = delegate()
+				asyncResult = NetworkSession.BeginFind(Networking.sessionType, 1, searchProperties, null, null);
+				completeFunc = delegate()
 				{
 					AvailableNetworkSessionCollection availableSessions = null;
 
@@ -136,7 +136,7 @@ namespace Puzzwords
 			{
 				// The completion handler is set before the search starts, so it is ready when
 				// Update sees the result complete.
-				competeFunc = delegate
+				completeFunc = delegate
 				{
 					AvailableNetworkSessionCollection availableSessions = null;
 
@@ -208,9 +208,9 @@ namespace Puzzwords
 			{
 				if(asyncResult.IsCompleted)
 				{
-					if(competeFunc != null)
+					if(completeFunc != null)
 					{
-						competeFunc();
+						completeFunc();
 					}
 					// Clearing the handle after the handler runs ensures it runs once per search;
 					// selectionMade is reset so the menu accepts input again.
