@@ -50,7 +50,7 @@ namespace Puzzwords
 
         EventHandler<GamerJoinedEventArgs> gamerJoinHandler;
         EventHandler<GamerLeftEventArgs> gamerLeftHandler;
-        EventHandler<GameEndedEventArgs> gamerEndHandler;
+        EventHandler<GameEndedEventArgs> gameEndedHandler;
 
         int PlayersAlive
         {
@@ -126,8 +126,8 @@ namespace Puzzwords
         {
             gamerJoinHandler = new EventHandler<GamerJoinedEventArgs>(networkSession_GamerJoined);
             gamerLeftHandler = new EventHandler<GamerLeftEventArgs>(networkSession_GamerLeft);
-            gamerEndHandler = new EventHandler<GameEndedEventArgs>(networkSession_GameEnded);
-            NetworkSession.GameEnded += gamerEndHandler;
+            gameEndedHandler = new EventHandler<GameEndedEventArgs>(networkSession_GameEnded);
+            NetworkSession.GameEnded += gameEndedHandler;
             NetworkSession.GamerLeft += gamerLeftHandler;
             NetworkSession.GamerJoined += gamerJoinHandler;
         }
@@ -167,7 +167,7 @@ namespace Puzzwords
             {
                 // All three handlers are detached before the lobby takes over. Otherwise a later
                 // session event would still call into this finished manager.
-                NetworkSession.GameEnded -= gamerEndHandler;
+                NetworkSession.GameEnded -= gameEndedHandler;
                 NetworkSession.GamerJoined -= gamerJoinHandler;
                 NetworkSession.GamerLeft -= gamerLeftHandler;
                 Networking.Instance.HookSessionEvents();
@@ -206,17 +206,15 @@ namespace Puzzwords
             SpriteBatch.Draw(rightPane, Vector2.Zero, Color.Red);
 
             int i = 0;
-            // num counts only rows that are drawn, so ranks stay consecutive when disconnected
+            // rank counts only rows that are drawn, so ranks stay consecutive when disconnected
             // rows are skipped.
-            int num = scoreStart + 1;
+            int rank = scoreStart + 1;
             int end = Math.Min(scoreStart + 16, scoreEnd);
             for (int j = scoreStart; j < end; j++)
             {
                 RaceScore r = sortedGamerScores[j];
-                Color start = Color.White;
-                Color end0 = Color.Gray;
                 // The color fades from white toward gray over the first 15 positions of the list.
-                Color color = Color.Lerp(start, end0, j / 15f); ;
+                Color color = Color.Lerp(Color.White, Color.Gray, j / 15f); ;
                 if (!r.disconnected)
                 {
                     if (r.Gamer == localPlayer.Gamertag)
@@ -232,10 +230,10 @@ namespace Puzzwords
                             Color.White,
                             0, Vector2.Zero, down, SpriteEffects.None, 0.1f);
 
-                    MyDrawString(Game1.BigArialFont, num + ".", new Vector2(820f, 120f + i * 30f), FontAlignment.Left, color, new Vector2(down, down * 1.2f), Vector2.One * 2f);
+                    MyDrawString(Game1.BigArialFont, rank + ".", new Vector2(820f, 120f + i * 30f), FontAlignment.Left, color, new Vector2(down, down * 1.2f), Vector2.One * 2f);
                     MyDrawString(Game1.BigArialFont, r.Gamer, new Vector2(870f, 120f + i * 30f), FontAlignment.Left, color, new Vector2(down, down * 1.2f), Vector2.One * 2f, new Vector2(325f, 0));
                     MyDrawString(Game1.BigArialFont, r.Score.ToString(), new Vector2(1115f, 120f + i * 30f), FontAlignment.Right, color, new Vector2(down, down * 1.2f), Vector2.One * 2f);
-                    num++;
+                    rank++;
                     i++;
                 }
             }
@@ -503,9 +501,9 @@ namespace Puzzwords
             {
                 // Every score is checked against the target. Several scores over it can call
                 // FinishRace more than once in one frame.
-                foreach (RaceScore race in allGamerScores)
+                foreach (RaceScore score in allGamerScores)
                 {
-                    if (race.Score >= VersusRace.matchRules.winTarget)
+                    if (score.Score >= VersusRace.matchRules.winTarget)
                     {
                         FinishRace();
                     }
@@ -577,7 +575,7 @@ namespace Puzzwords
                     int max = sortedGamerScores.Count - 16;
                     if (max < 0)
                         max = 0;
-                    scoreStart = (int)MathHelper.Clamp(scoreStart, 0, max);
+                    scoreStart = MathHelper.Clamp(scoreStart, 0, max);
                     // Each repeat of a held button waits one frame less, down to a 1-frame
                     // minimum. Releasing all buttons resets the delay to 6.
                     currDelay = repeatDelay--;

@@ -205,9 +205,9 @@ namespace Puzzwords
                 foreach (MovieClip mc in currPiece)
                     mc.colorTransform = trans;
 
-            for (int x = 0; x < 9; x++)
+            for (int x = 0; x < MAX_PX; x++)
             {
-                for (int y = -2; y < 14; y++)
+                for (int y = -2; y < MAX_PY; y++)
                 {
                     Block blk = GetBlock(x, y);
                     if (blk != null)
@@ -459,7 +459,7 @@ namespace Puzzwords
 
                     if (pInput.buttons[Input.LTRIGGER])
                     {
-                        currPiece.SpinPiece((Puzzle)this);
+                        currPiece.SpinPiece(this);
                     }
                     else if (pInput.buttons[Input.RTRIGGER])
                     {
@@ -489,7 +489,7 @@ namespace Puzzwords
                     {
 
                         if (pInput.buttons[Input.LTRIGGER]) currPiece.SpinPiece2(this);
-                        else currPiece.SpinPiece((Puzzle)this);
+                        else currPiece.SpinPiece(this);
                         currPiece.x = lastPos;
                     }
                 }
@@ -541,7 +541,7 @@ namespace Puzzwords
                         // A remote board keeps its add-piece delay fixed at 6 and never moves on
                         // from here by itself. The next piece is expected to come from outside
                         // this method.
-                        addPieceDelay = 6;
+                        addPieceDelay = ADD_PIECE_DELAY;
                     }
                     else
                     {

@@ -146,27 +146,25 @@ namespace Puzzwords {
             }
         }
         /// <summary>
-        /// A snapshot of the last piece position and letters that were sent. The constructor stores
-        /// b0, b1 and b2 into b1, b2 and b3, and isEqual compares them in that same order, so the
-        /// shift is consistent.
+        /// A snapshot of the last piece position and letters that were sent.
         /// </summary>
         private struct PieceData {
             private float x, y;
-            private char b1, b2, b3;
+            private char b0, b1, b2;
 
             public PieceData(float x, float y, char b0, char b1, char b2) {
                 this.x = x;
                 this.y = y;
-                this.b1 = b0;
-                this.b2 = b1;
-                this.b3 = b2;
+                this.b0 = b0;
+                this.b1 = b1;
+                this.b2 = b2;
             }
             public bool isEqual(float x, float y, char b0, char b1, char b2) {
                 if (this.x != x) return false;
                 if (this.y != y) return false;
-                if (this.b1 != b0) return false;
-                if (this.b2 != b1) return false;
-                if (this.b3 != b2) return false;
+                if (this.b0 != b0) return false;
+                if (this.b1 != b1) return false;
+                if (this.b2 != b2) return false;
                 return true;
             }
 
@@ -267,8 +265,8 @@ namespace Puzzwords {
                     // The grid is 9 columns by rows -2 to 13, which is 16 rows, so 144 cells are
                     // sent. A space stands for an empty cell. updateData must walk the cells in
                     // the same x-then-y order.
-                    for (int x = 0; x < 9; x++) {
-                        for (int y = -2; y < 14; y++) {
+                    for (int x = 0; x < Puzzle.MAX_PX; x++) {
+                        for (int y = -2; y < Puzzle.MAX_PY; y++) {
                             Block block = me.GetBlock(x, y);
                             if (block == null)
                                 packetWriter.Write(' ');
@@ -419,8 +417,8 @@ namespace Puzzwords {
                     break;
                 case PacketTypes.PuzzleData:
                     try {
-                        for (int x = 0; x < 9; x++) {
-                            for (int y = -2; y < 14; y++) {
+                        for (int x = 0; x < Puzzle.MAX_PX; x++) {
+                            for (int y = -2; y < Puzzle.MAX_PY; y++) {
                                 char letter = packetReader.ReadChar();
                                 int blockID = Puzzle.GetID(x, y);
                                 // A space clears the cell, matching the sender, which writes a
@@ -462,7 +460,7 @@ namespace Puzzwords {
         /// the PuzzleData loops use.
         /// </summary>
         private static bool IsOnBoard(int x, int y) {
-            return x >= 0 && x < 9 && y >= -2 && y < 14;
+            return x >= 0 && x < Puzzle.MAX_PX && y >= -2 && y < Puzzle.MAX_PY;
         }
 
         /// <summary>
