@@ -231,7 +231,6 @@ namespace Puzzwords
                     letterIndex++;
                     SetBlock(col, y, block);
                     block.parent = this;
-                    GetDepth(block);
                     // Blank letters get a life of 2.
                     if (block.Letter == ' ') block.life = 2;
                     y++;
